@@ -1,0 +1,158 @@
+using System;
+using Android.App;
+using Android.Bluetooth;
+using Android.Content;
+using SELVEREN.Common.Logging;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace SELVEREN.Common.Android
+{
+    /// <summary>
+    /// Bonds with a device and waits for the bond-state broadcast that confirms it.
+    /// </summary>
+    public sealed class BluetoothDevicePairer
+    {
+        private readonly IPermissionsService _permissions;
+        private readonly ILogger _logger;
+
+        public BluetoothDevicePairer(IPermissionsService permissions, ILogger logger)
+        {
+            _permissions = permissions;
+            _logger = logger;
+        }
+
+        public async Task<bool> PairDevice(BluetoothDevice device, CancellationToken cancellationToken)
+        {
+            // A device that is already bonded needs no permission request or receiver.
+            if (device.BondState == Bond.Bonded)
+            {
+                return true;
+            }
+
+            var bluetoothPermission = await _permissions.RequestBluetoothPermission(cancellationToken).ConfigureAwait(false);
+            if (bluetoothPermission != BluetoothPermission.Allowed)
+            {
+                switch (bluetoothPermission)
+                {
+                    case BluetoothPermission.NotAvailable:
+                        _logger.Info("The device does not have bluetooth capabilities");
+                        break;
+                    case BluetoothPermission.Denied:
+                        _logger.Warn("Bluetooth permissions were denied");
+                        break;
+                    default:
+                        _logger.Warn($"Bluetooth discovery was not possible due to permission result {bluetoothPermission}");
+                        break;
+                }
+
+                return false;
+            }
+
+            var intentFilter = new IntentFilter(BluetoothDevice.ActionBondStateChanged);
+
+            var receiver = new BluetoothPairReceiver(device, cancellationToken, _logger);
+            try
+            {
+                // Registered before CreateBond so that the Bonding and Bonded broadcasts are not
+                // missed.
+                Application.Context.RegisterReceiver(receiver, intentFilter);
+
+                var bonded = await receiver.PairDevice(cancellationToken).ConfigureAwait(false);
+                return bonded;
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            finally
+            {
+                Application.Context.UnregisterReceiver(receiver);
+            }
+
+            // On cancellation the bond may still have completed, so the final state is read from
+            // the device.
+            return device.BondState == Bond.Bonded;
+        }
+
+        private sealed class BluetoothPairReceiver : BroadcastReceiver
+        {
+            private readonly TaskCompletionSource<bool> _bondingStarted = new();
+            private readonly BluetoothDevice _device;
+            private readonly TaskCompletionSource<bool> _pairedCompletion = new();
+            private readonly ILogger _logger;
+
+            public BluetoothPairReceiver(BluetoothDevice device, CancellationToken cancellationToken, ILogger logger)
+            {
+                _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+                _device = device;
+                cancellationToken.Register(() =>
+                {
+                    _bondingStarted.TrySetCanceled();
+                    _pairedCompletion.TrySetCanceled();
+                });
+            }
+
+            public override void OnReceive(Context? context, Intent? intent)
+            {
+                var action = intent.Action;
+
+                if (action == BluetoothDevice.ActionBondStateChanged)
+                {
+                    if (intent.GetParcelableExtra(BluetoothDevice.ExtraDevice) is not BluetoothDevice device)
+                    {
+                        _logger.Error("Found bluetooth device NULL");
+                        return;
+                    }
+
+                    // Bond-state broadcasts arrive for every device, so ones for other addresses
+                    // are ignored.
+                    if (!string.Equals(device.Address, _device.Address))
+                    {
+                        return;
+                    }
+
+                    // Other states are ignored, so a bond that falls back to None leaves both
+                    // waits pending until cancellation.
+                    switch (device.BondState)
+                    {
+                        case Bond.Bonding:
+                            _bondingStarted.TrySetResult(true);
+                            return;
+                        case Bond.Bonded:
+                            _pairedCompletion.TrySetResult(true);
+                            return;
+                    }
+                }
+            }
+
+            public async Task<bool> PairDevice(CancellationToken cancellationToken)
+            {
+                if (_device.BondState == Bond.Bonded)
+                {
+                    return true;
+                }
+
+                var createBond = _device.CreateBond();
+                if (!createBond)
+                {
+                    return false;
+                }
+
+                // This registers the cancellation a second time, with the token attached.
+                // Whichever runs first wins, since TrySetCanceled ignores later calls.
+                cancellationToken.Register(() =>
+                {
+                    _bondingStarted.TrySetCanceled(cancellationToken);
+                    _pairedCompletion.TrySetCanceled(cancellationToken);
+                });
+
+                // Both waits must complete in this order, and each completes only on a matching
+                // broadcast or on cancellation.
+                await _bondingStarted.Task.ConfigureAwait(false);
+                await _pairedCompletion.Task.ConfigureAwait(false);
+
+                return _device.BondState == Bond.Bonded;
+            }
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using System.Collections.ObjectModel;
+using System.Globalization;
+using System.IO;
+
+using Ionic.Zip;
+
+
+
+namespace SELVEREN.Common.Licensing
+{
+	using SELVEREN.Common.Updates;
+
+	public class SoftwareVersionResponse : LicenseResponse
+	{
+		private const string ZipExeName = "setup.exe";
+		private readonly List<DownloadableSoftwareUpdate> _updates;
+		
+
+		public SoftwareVersionResponse(LicenseCloudRequestResult result, string serialNumber, string registrationNumber)
+			: base(result, serialNumber, registrationNumber)
+		{
+			_updates = new List<DownloadableSoftwareUpdate>();
+
+			if (ResponseXml != null)
+			{
+				var versionNodes = ResponseXml.SelectNodes("MessageXML/updates/versions");
+				if (versionNodes != null)
+				{
+					foreach (XmlNode versionNode in versionNodes)
+					{
+						ParseVersionNode(versionNode);
+					}
+				}
+			}
+		}
+
+
+		public Collection<DownloadableSoftwareUpdate> Updates
+		{
+			get
+			{
+				return new Collection<DownloadableSoftwareUpdate>(_updates);
+			}
+		}
+
+
+		private void AddAvailableSoftwareUpdate(Version version, string url, DateTime? releaseDate)
+		{
+			var extension = Path.GetExtension(url);
+			if (".zip".Equals(extension))
+			{
+				var updateFileLocation = new FtpZipSoftwareUpdate(version, url, releaseDate, ZipExeName, LicenseServer.FtpCredentials);
+				_updates.Add(updateFileLocation);
+			}
+
+			if (".exe".Equals(extension))
+			{
+				var updateFileLocation = Path.GetFileName(url);
+				var directSoftwareUpdate = new FtpExeSoftwareUpdate(version, url, releaseDate, updateFileLocation, LicenseServer.FtpCredentials);
+				_updates.Add(directSoftwareUpdate);
+			}
+		}
+
+		private void ParseVersionNode(XmlNode versionNode)
+		{
+			var versionNumberNode = versionNode.SelectSingleNode("versionNumber");
+			if (versionNumberNode == null || versionNumberNode.FirstChild == null || String.IsNullOrEmpty(versionNumberNode.FirstChild.Value))
+			{
+				return;
+			}
+
+			var version = new Version(versionNumberNode.FirstChild.Value);
+
+			var locationtNode = versionNode.SelectSingleNode("location");
+			if (locationtNode == null || locationtNode.FirstChild == null || String.IsNullOrEmpty(locationtNode.FirstChild.Value))
+			{
+				return;
+			}
+
+			var location = locationtNode.FirstChild.Value;
+			// First check if there is a update date parameter
+
+
+			var releaseDateNode = versionNode.SelectSingleNode("location");
+			DateTime? releaseDate = null;
+			DateTime exportDate;
+			if (releaseDateNode != null && releaseDateNode.FirstChild != null && !String.IsNullOrEmpty(releaseDateNode.FirstChild.Value))
+			{
+				var dateString = releaseDateNode.FirstChild.Value.Trim();
+				if (DateTime.TryParseExact(dateString, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out exportDate))
+				{
+					releaseDate = exportDate;
+				}
+			}
+
+			AddAvailableSoftwareUpdate(version, location, releaseDate);
+		}
+	}
+}

@@ -1,0 +1,17 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace SELVEREN.Common
+{
+    public static class SyncOverAsync
+    {
+        /// <summary>
+        /// Pinned to the default thread-pool scheduler, so tasks started here never inherit the
+        /// caller's TaskScheduler.Current.
+        /// </summary>
+        private static readonly TaskFactory TaskFactory = new TaskFactory(CancellationToken.None,
+                                                                          TaskCreationOptions.None,
+                                                                          TaskContinuationOptions.None,
+                                                                          TaskScheduler.Default);
+    }
+}
