@@ -218,3 +218,61 @@ public sealed class DataChannel
     }
 
 }
+
+/// <summary>
+/// Hands each item written into its <see cref="Channel{T}"/> to a handler, in order, on a read
+/// loop. An exception from the handler goes to the error handler, if any, and the loop goes on.
+/// Disposal completes the writer and lets the loop finish what was queued.
+/// </summary>
+public sealed class DataChannel<T> : IDisposable
+{
+    private readonly Channel<T>                       _channel;
+    private readonly Func<T, CancellationToken, Task> _handler;
+    private readonly Action<Exception>                _errorHandler;
+    private readonly CancellationTokenSource          _cancellation = new CancellationTokenSource();
+    private readonly Task                             _reader;
+
+    internal DataChannel(Func<T, CancellationToken, Task> handler, Action<Exception> errorHandler, Channel<T> channel)
+    {
+        _handler      = handler;
+        _errorHandler = errorHandler;
+        _channel      = channel;
+        _reader       = Task.Run(ReadLoop);
+    }
+
+    /// <summary>
+    /// False when a full Wait-mode channel has no room, or once the channel is disposed.
+    /// </summary>
+    public bool TryWrite(T item) => _channel.Writer.TryWrite(item);
+
+    /// <summary>
+    /// Waits for room when a Wait-mode channel is full.
+    /// </summary>
+    public ValueTask WriteAsync(T item, CancellationToken cancellationToken = default) =>
+        _channel.Writer.WriteAsync(item, cancellationToken);
+
+    private async Task ReadLoop()
+    {
+        var token = _cancellation.Token;
+        await foreach (var item in _channel.Reader.ReadAllAsync().ConfigureAwait(false))
+        {
+            try
+            {
+                await _handler(item, token).ConfigureAwait(false);
+            }
+            catch (Exception e)
+            {
+                _errorHandler?.Invoke(e);
+            }
+        }
+    }
+
+    public void Dispose()
+    {
+        if (_channel.Writer.TryComplete())
+        {
+            _reader.Wait();
+            _cancellation.Dispose();
+        }
+    }
+}

@@ -17,6 +17,53 @@ namespace SELVEREN.Common
         }
     }
 
+    /// <summary>
+    /// Runs of digits compare by their numeric value, other text with the given comparison; null
+    /// sorts before any string.
+    /// </summary>
+    public class NaturalSortComparer : IComparer<string>
+    {
+        private readonly StringComparison _comparison;
+
+        public NaturalSortComparer(StringComparison comparison)
+        {
+            _comparison = comparison;
+        }
+
+        public int Compare(string x, string y)
+        {
+            if (x == null || y == null)
+                return x == null ? (y == null ? 0 : -1) : 1;
+
+            int i = 0, j = 0;
+            while (i < x.Length && j < y.Length)
+            {
+                int result;
+                if (char.IsDigit(x[i]) && char.IsDigit(y[j]))
+                {
+                    var a = Run(x, ref i, true).TrimStart('0');
+                    var b = Run(y, ref j, true).TrimStart('0');
+                    result = a.Length != b.Length ? a.Length.CompareTo(b.Length) : string.CompareOrdinal(a, b);
+                }
+                else
+                {
+                    result = string.Compare(Run(x, ref i, false), Run(y, ref j, false), _comparison);
+                }
+                if (result != 0)
+                    return result;
+            }
+            return (x.Length - i).CompareTo(y.Length - j);
+        }
+
+        private static string Run(string s, ref int index, bool digits)
+        {
+            var start = index;
+            while (index < s.Length && char.IsDigit(s[index]) == digits)
+                index++;
+            return s.Substring(start, index - start);
+        }
+    }
+
     public class NaturalSortComparable : IComparable<string>, IComparable
     {
         private readonly string _comparable;

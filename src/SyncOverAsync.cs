@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -13,5 +14,13 @@ namespace SELVEREN.Common
                                                                           TaskCreationOptions.None,
                                                                           TaskContinuationOptions.None,
                                                                           TaskScheduler.Default);
+
+        /// <summary>
+        /// Runs the delegate on the thread pool and blocks until it ends, rethrowing its exception.
+        /// </summary>
+        public static void RunSync(Func<Task> func)
+        {
+            TaskFactory.StartNew(func).Unwrap().GetAwaiter().GetResult();
+        }
     }
 }

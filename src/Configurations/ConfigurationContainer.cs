@@ -8,7 +8,7 @@ namespace SELVEREN.Common.Configurations
     /// Holds the group tree and the registered configurations. Configurations are keyed through
     /// DeviceConfiguration equality, so objects of the same type with the same Key count as one.
     /// </summary>
-    public class ConfigurationContainer : IConfigurationManager
+    public class ConfigurationContainer : IConfigurationManagerContainer
     {
         private readonly ILogger _logger;
 

@@ -16,7 +16,7 @@ namespace SELVEREN.Common.Configurations
         Button = 5
 	}
 
-	public interface IConfigurationManager
+	public interface IConfigurationManagerContainer
 	{
 		ConfigurationContainer Container { get; }
 		ConfigurationGroup Configurations { get; }

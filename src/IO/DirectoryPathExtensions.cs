@@ -128,5 +128,11 @@ namespace SELVEREN.Common.IO
 
 			return directoryPath;
 		}
+
+		private static void ForEach<T>(this IReadOnlyList<T> list, Action<T> action)
+		{
+			foreach (var item in list)
+				action(item);
+		}
 	}
 }

@@ -13,6 +13,46 @@ internal enum SourceConstancAlpha : byte
     Transparent = 0,
     Opaque = 255,
 }
+
+/// <summary>
+/// Windows CE CEDEVICE_POWER_STATE: D0 is full on and D4 is off.
+/// </summary>
+internal enum DevicePowerState
+{
+    Unspecified = -1,
+    D0 = 0,
+    D1,
+    D2,
+    D3,
+    D4,
+}
+#endregion
+
+#region struct
+/// <summary>
+/// Windows CE MSGQUEUEOPTIONS; dwSize must hold the structure's size in bytes.
+/// </summary>
+[StructLayout(LayoutKind.Sequential)]
+internal struct MsgQOptions
+{
+    public uint dwSize;
+    public uint dwFlags;
+    public uint dwMaxMessages;
+    public uint cbMaxMessage;
+    public bool bReadAccess;
+}
+
+/// <summary>
+/// BLENDFUNCTION, passed to AlphaBlend by value.
+/// </summary>
+[StructLayout(LayoutKind.Sequential)]
+internal struct BlendFunction
+{
+    public byte BlendOp;
+    public byte BlendFlags;
+    public SourceConstancAlpha SourceConstantAlpha;
+    public byte AlphaFormat;
+}
 #endregion
 
 /// <summary>

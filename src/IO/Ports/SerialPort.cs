@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Threading.Tasks;
 
 namespace SELVEREN.Common.IO.Ports
 {
@@ -13,8 +13,6 @@ namespace SELVEREN.Common.IO.Ports
     /// </summary>
     public interface ISerialPort : IDisposable
     {
-        Stream BaseStream { get; }
-
         string PortName { get; set; }
         int BaudRate { get; set; }
 
@@ -25,12 +23,37 @@ namespace SELVEREN.Common.IO.Ports
         event EventHandler<SerialPortErrorReceivedEventArgs> ErrorReceived;
         event EventHandler<SerialPortPinChangedEventArgs> PinChanged;
 
-        void Disable();
-        void Enable(Action<byte[]> callback);
+        Task Disable();
+        Task Enable(ISerialDataReceiver dataReceiver);
 
-        void WriteLine(string data);
-        void Write(byte[] data);
-        void Write(string text);
+        Task Write(byte[] data);
+        Task Write(string text);
+    }
+
+    public class SerialPortErrorReceivedEventArgs : EventArgs
+    {
+        public SerialPortErrorReceivedEventArgs(SerialError eventType)
+        {
+            EventType = eventType;
+        }
+
+        public SerialError EventType { get; }
+    }
+
+    public class SerialPortPinChangedEventArgs : EventArgs
+    {
+        public SerialPortPinChangedEventArgs(SerialPinChange eventType, bool cdHolding, bool ctsHolding, bool dsrHolding)
+        {
+            EventType = eventType;
+            CDHolding = cdHolding;
+            CtsHolding = ctsHolding;
+            DsrHolding = dsrHolding;
+        }
+
+        public SerialPinChange EventType { get; }
+        public bool CDHolding { get; }
+        public bool CtsHolding { get; }
+        public bool DsrHolding { get; }
     }
 
     /// <summary>
