@@ -13,7 +13,6 @@ using Windows.Win32.Devices.Communication;
 using Windows.Win32.Foundation;
 using Windows.Win32.Storage.FileSystem;
 using Windows.Win32.System.IO;
-using Windows.Win32.System.Threading;
 
 namespace SELVEREN.Common.Windows.IO
 {

@@ -704,6 +704,105 @@ namespace Windows.Win32
                 }
             }
         }
+
+        /// <summary>
+        /// Unlike the extern, the two flags are plain bool, so a call passing null for both the
+        /// attributes and the name binds to this overload. A null name makes an unnamed event.
+        /// The SafeFileHandle owns the event and closes it on dispose.
+        /// </summary>
+        internal static unsafe global::Microsoft.Win32.SafeHandles.SafeFileHandle CreateEvent(
+            SECURITY_ATTRIBUTES? lpEventAttributes, 
+            bool bManualReset, 
+            bool bInitialState, 
+            string lpName)
+        {
+            fixed (char* lpName__gen = lpName)
+            {
+                var lpEventAttributes__gen = lpEventAttributes.GetValueOrDefault();
+                var __retVal = CreateEvent(lpEventAttributes.HasValue ? &lpEventAttributes__gen : null, bManualReset, bInitialState, lpName__gen);
+                return new global::Microsoft.Win32.SafeHandles.SafeFileHandle(__retVal, ownsHandle: true);
+            }
+        }
+
+        /// <summary>
+        /// A failed open gives a SafeFileHandle with IsInvalid set, since the native call returns
+        /// INVALID_HANDLE_VALUE.
+        /// </summary>
+        internal static unsafe global::Microsoft.Win32.SafeHandles.SafeFileHandle CreateFile(
+            string lpFileName, 
+            FILE_ACCESS_FLAGS dwDesiredAccess, 
+            FILE_SHARE_MODE dwShareMode, 
+            SECURITY_ATTRIBUTES? lpSecurityAttributes, 
+            FILE_CREATION_DISPOSITION dwCreationDisposition, 
+            FILE_FLAGS_AND_ATTRIBUTES dwFlagsAndAttributes, 
+            global::System.Runtime.InteropServices.SafeHandle hTemplateFile)
+        {
+            var hTemplateFile_gen = false;
+            try
+            {
+                fixed (char* lpFileName__gen = lpFileName)
+                {
+                    var lpSecurityAttributes__gen = lpSecurityAttributes.GetValueOrDefault();
+                    Windows.Win32.Foundation.HANDLE hTemplateFile__gen = default;
+
+                    if (hTemplateFile is not null)
+                    {
+                        hTemplateFile.DangerousAddRef(ref hTemplateFile_gen);
+                        hTemplateFile__gen = (Windows.Win32.Foundation.HANDLE)hTemplateFile.DangerousGetHandle();
+                    }
+                    else
+                    {
+                        hTemplateFile__gen = default;
+                    }
+                    var __retVal = CreateFile(lpFileName__gen, dwDesiredAccess, dwShareMode, lpSecurityAttributes.HasValue ? &lpSecurityAttributes__gen : null, dwCreationDisposition, dwFlagsAndAttributes, hTemplateFile__gen);
+                    return new global::Microsoft.Win32.SafeHandles.SafeFileHandle(__retVal, ownsHandle: true);
+                }
+            }
+            finally
+            {
+                if (hTemplateFile_gen)
+                {
+                    hTemplateFile.DangerousRelease();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The OVERLAPPED is taken by reference, because its address names the operation to
+        /// cancel: it must be the variable that started the operation, not a copy.
+        /// </summary>
+        internal static unsafe BOOL CancelIoEx(
+            global::System.Runtime.InteropServices.SafeHandle hFile, 
+            in OVERLAPPED lpOverlapped)
+        {
+            var hFile_gen = false;
+            try
+            {
+                fixed (OVERLAPPED* lpOverlapped__gen = &lpOverlapped)
+                {
+                    Windows.Win32.Foundation.HANDLE hFile__gen = default;
+
+                    if (hFile is not null)
+                    {
+                        hFile.DangerousAddRef(ref hFile_gen);
+                        hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                    }
+                    else
+                    {
+                        hFile__gen = default;
+                    }
+                    var __retVal = CancelIoEx(hFile__gen, lpOverlapped__gen);
+                    return __retVal;
+                }
+            }
+            finally
+            {
+                if (hFile_gen)
+                {
+                    hFile.DangerousRelease();
+                }
+            }
+        }
     }
 }
 
