@@ -37,9 +37,9 @@ namespace SELVEREN.Common
 		internal static extern long GetVolumeInformation(string pathName,
 		                                                 StringBuilder volumeNameBuffer,
 		                                                 uint volumeNameSize,
-		                                                 ref uint volumeSerialNumber,
-		                                                 ref uint maximumComponentLength,
-		                                                 ref uint fileSystemFlags,
+		                                                 out uint volumeSerialNumber,
+		                                                 out uint maximumComponentLength,
+		                                                 out uint fileSystemFlags,
 		                                                 StringBuilder fileSystemNameBuffer,
 		                                                 uint fileSystemNameSize);
 	}

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using SELVEREN.Common.License;
 
 // ReSharper disable once CheckNamespace
 namespace SELVEREN.Common.Licensing

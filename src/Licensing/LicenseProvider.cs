@@ -55,7 +55,7 @@ namespace SELVEREN.Common.Licensing
                 return ActivationResult.InvalidSerialNumber;
             }
 
-            if (response.RequestResult.Status != LicenseCloudRequestStatus.Success)
+            if (response.RequestResult.Status != LicenseCloudRequestStatus.NoError)
             {
                 return ActivationResult.Error;
             }
@@ -81,7 +81,7 @@ namespace SELVEREN.Common.Licensing
                 return ActivationResult.InvalidSerialNumber;
             }
 
-            if (response.RequestResult.Status != LicenseCloudRequestStatus.Success) {
+            if (response.RequestResult.Status != LicenseCloudRequestStatus.NoError) {
                 return ActivationResult.Error;
             }
 
@@ -167,7 +167,7 @@ namespace SELVEREN.Common.Licensing
             {
                 return new LicenseProvision<T>(null, LicenseState.NotLicensed, registrationNumber, _platform);
             }
-            if (response.RequestResult.Status == LicenseCloudRequestStatus.Success)
+            if (response.RequestResult.Status == LicenseCloudRequestStatus.NoError)
             {
                 T license = existingLicense ?? new T { SerialNumber = serialNumber };
                 license.UpdateFromLicenseResponse(response);
@@ -233,7 +233,7 @@ namespace SELVEREN.Common.Licensing
                 {
                     throw new WebServerUnavailableException("The license server is unavailable.");
                 }
-                if (response.RequestResult.Status == LicenseCloudRequestStatus.Success)
+                if (response.RequestResult.Status == LicenseCloudRequestStatus.NoError)
                 {
                     license.UpdateFromLicenseResponse(response);
                     SaveLicense(license);

@@ -59,7 +59,7 @@ namespace SELVEREN.Common.Licensing
                 }
                 else if (ResponseXml.SelectSingleNode("MessageXML") != null)
                 {
-                    int? errorCode = LicenseServer.FindErrorInResponse(result.Response);
+                    LicenseCloudRequestStatus? errorCode = LicenseServer.FindErrorInResponse(result.Response);
                 }
             }
         }
