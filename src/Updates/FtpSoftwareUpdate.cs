@@ -41,7 +41,7 @@ namespace SELVEREN.Common.Updates
         {
             var currentContext = TaskScheduler.FromCurrentSynchronizationContext();
             _tokenSource = new CancellationTokenSource();
-            Task.Factory.StartNew(() => DownloadUpdate(_tokenSource.Token, downloadDirectory, currentContext))
+            Task.Factory.StartNew(() => DownloadUpdate(_tokenSource.Token, downloadDirectory, currentContext), _tokenSource.Token)
                 .ContinueWith(result =>
                               {
                                   if (!result.IsFaulted || result.IsCanceled)
