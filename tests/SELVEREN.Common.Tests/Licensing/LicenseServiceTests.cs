@@ -1,0 +1,46 @@
+using System;
+using System.Threading.Tasks;
+using SELVEREN.Common.Licensing;
+using SELVEREN.Common.Stubs.LicenseServer;
+using Xunit;
+
+namespace SELVEREN.Common.Tests.Licensing
+{
+    public class LicenseServiceTests
+    {
+        private static JsonLicense NewLicense() => new JsonLicense { SoftwareKey = "KEY-1", RegistrationNumber = "ABCD1234EFGH5678" };
+
+        [Fact]
+        public async Task EveryRequestComesBackCarryingTheServersErrors()
+        {
+            using var server = new RefusingLicenseServer();
+            var service = new LicenseService(server.Url, RecordingLogger.Create(out _));
+
+            var activated = await service.Activate(NewLicense());
+            var validated = await service.Validate(NewLicense());
+            var deactivated = await service.Deactivate(NewLicense());
+            var registered = await service.Register(new RegistrationData { Email = "user@example.invalid" });
+
+            Assert.Contains(LicenseErrors.SoftwareKeyInvalid, activated.Errors.Keys);
+            Assert.Null(activated.UnlockCode);
+            Assert.Equal(new[] { LicenseErrors.SoftwareKeyInvalid, LicenseErrors.ActivationRequired }, validated.Errors.Keys);
+            Assert.Equal(("KEY-1", "ABCD1234EFGH5678"), (validated.SoftwareKey, validated.RegistrationNumber));
+            Assert.Contains(LicenseErrors.SoftwareKeyInvalid, deactivated.Errors.Keys);
+            Assert.Contains(LicenseErrors.SoftwareKeyRequired, registered.Errors.Keys);
+        }
+
+        [Fact]
+        public async Task UnreachableOrNonJsonServersMarkTheDeviceOffline()
+        {
+            using var notJson = new LocalHttpListener("<html>busy</html>");
+            var logger = RecordingLogger.Create(out _);
+
+            var unreachable = await new LicenseService($"http://127.0.0.1:{LocalHttpListener.FreePort()}/", logger).Deactivate(NewLicense());
+            var garbled = await new LicenseService(notJson.Url, logger).Deactivate(NewLicense());
+
+            Assert.Equal(new[] { LicenseErrors.NetworkError, LicenseErrors.DeviceOffline }, unreachable.Errors.Keys);
+            Assert.Equal(new[] { LicenseErrors.ServiceError, LicenseErrors.DeviceOffline }, garbled.Errors.Keys);
+            await Assert.ThrowsAsync<ArgumentNullException>(() => new LicenseService("", logger).Validate(NewLicense()));
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.ComponentModel;
+using SELVEREN.Common.Licensing;
+using Xunit;
+
+namespace SELVEREN.Common.Tests.Licensing
+{
+    public class PlatformTests
+    {
+        public class DevicePlatform : Platform
+        {
+            public static readonly DevicePlatform Handheld = new DevicePlatform();
+
+            private DevicePlatform() : base(typeof(DevicePlatform))
+            {
+            }
+        }
+
+        [Fact]
+        public void PlatformsAreFoundByNameAndCompareByOrder()
+        {
+            var handheld = DevicePlatform.Handheld;
+
+            Assert.Equal("Default", Platform.Default.ToString());
+            Assert.Equal(Platform.Default, new Platform("Default"));
+            Assert.Equal("Handheld", new Platform("Handheld").ToString());
+            Assert.True(handheld > Platform.Default && Platform.Default < handheld && handheld != Platform.Default);
+            Assert.True(Platform.Default > null && Platform.Default.CompareTo(new Platform("Default")) == 0);
+            Assert.Equal(Platform.Default, (Platform)0);
+            Assert.Throws<InvalidEnumArgumentException>(() => new Platform("Toaster"));
+            Assert.Throws<IndexOutOfRangeException>(() => (Platform)42);
+        }
+
+        [Theory]
+        [InlineData(LicenseServiceException.StatusCodes.InvalidResponse, "Invalid response from server")]
+        [InlineData(LicenseServiceException.StatusCodes.NetworkError, "The license service was unreachable")]
+        [InlineData(LicenseServiceException.StatusCodes.ActivationsExceeded, "Too many activations for this software key")]
+        public void LicenseServiceExceptionMessagesFollowTheStatus(LicenseServiceException.StatusCodes status, string message)
+        {
+            Assert.Equal(message, new LicenseServiceException(status).Message);
+            Assert.Throws<ArgumentOutOfRangeException>(() => new LicenseServiceException((LicenseServiceException.StatusCodes)99));
+        }
+    }
+}
