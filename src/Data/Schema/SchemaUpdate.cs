@@ -50,7 +50,7 @@ namespace SELVEREN.Common.Data.Schema
             _finalizer = finalizer;
         }
 
-        public SchemaUpdate(SchemaVersion preUpdateVersion, SchemaVersion postUpdateVersion, string schema) : this(preUpdateVersion, postUpdateVersion, schema, null)
+        public SchemaUpdate(SchemaVersion preUpdateVersion, SchemaVersion postUpdateVersion, string schema) : this(preUpdateVersion, postUpdateVersion, schema, (IPostSchemaUpdateFinalizer)null)
         {
             
         }

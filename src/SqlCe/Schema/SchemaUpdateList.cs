@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using System.IO;
+using SELVEREN.Common.Data.Schema;
 
 namespace SELVEREN.Common.SqlCe.Schema
 {
