@@ -11,7 +11,8 @@ namespace SELVEREN.Common.Data
 			try
 			{
 				ordinal = record.GetOrdinal(columName);
-				return true;
+				// System.Data.SQLite's reader gives -1 for a missing column instead of throwing.
+				return ordinal >= 0;
 			}
 			catch (IndexOutOfRangeException)
 			{

@@ -23,6 +23,12 @@ namespace SELVEREN.Common.Data.Schema
         private IPostSchemaUpdateFinalizer _finalizer;
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="SchemaUpdate"/> class, for the XmlSerializer.
+        /// </summary>
+        public SchemaUpdate()
+        { }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="SchemaUpdate"/> class.
         /// </summary>
         /// <param name="preUpdateVersion">The pre update version.</param>
