@@ -23,6 +23,12 @@ namespace SELVEREN.Common.Data.Schema
         private IPostSchemaUpdateFinalizer _finalizer;
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="SchemaUpdate"/> class, for the XmlSerializer.
+        /// </summary>
+        public SchemaUpdate()
+        { }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="SchemaUpdate"/> class.
         /// </summary>
         /// <param name="preUpdateVersion">The pre update version.</param>
@@ -50,7 +56,7 @@ namespace SELVEREN.Common.Data.Schema
             _finalizer = finalizer;
         }
 
-        public SchemaUpdate(SchemaVersion preUpdateVersion, SchemaVersion postUpdateVersion, string schema) : this(preUpdateVersion, postUpdateVersion, schema, null)
+        public SchemaUpdate(SchemaVersion preUpdateVersion, SchemaVersion postUpdateVersion, string schema) : this(preUpdateVersion, postUpdateVersion, schema, (IPostSchemaUpdateFinalizer)null)
         {
             
         }
