@@ -70,8 +70,8 @@ namespace SELVEREN.Common.IO.Ports
       try
       {
         _logger.Debug("Closing " + PortName);
-        // Only disposes the token source without cancelling it; the read loop then ends through
-        // the exception Close causes or the error fallback.
+        // Cancels the read loop so it ends before Close below.
+        _portReadCancellationSource?.Cancel();
         _portReadCancellationSource?.Dispose();
 
         if (_readtask != null)

@@ -1,0 +1,114 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using SELVEREN.Common.IO.Ports;
+using SELVEREN.Common.Logging;
+using Xunit;
+
+namespace SELVEREN.Common.Tests.IO
+{
+    /// <summary>
+    /// Each test gets a fresh pseudo-terminal pair from socat: the library opens one end as its port,
+    /// the test reads and writes the other end as a plain file.
+    /// </summary>
+    public sealed class SerialPortTests : IDisposable
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+        private readonly string _dir = Directory.CreateTempSubdirectory("serial").FullName;
+        private readonly Process _socat;
+        private readonly SerialPortProvider _provider = new SerialPortProvider(new Log4NetLogger(typeof(SerialPortTests)));
+
+        public SerialPortTests()
+        {
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={PortEnd} pty,raw,echo=0,link={OtherEnd}");
+            var deadline = DateTime.UtcNow + Wait;
+            while (!(File.Exists(PortEnd) && File.Exists(OtherEnd)) && DateTime.UtcNow < deadline)
+            {
+                Thread.Sleep(10);
+            }
+        }
+
+        private string PortEnd => Path.Combine(_dir, "port");
+        private string OtherEnd => Path.Combine(_dir, "other");
+
+        public void Dispose()
+        {
+            _socat.Kill();
+            _socat.WaitForExit();
+            Directory.Delete(_dir, true);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task EnableDeliversWhatTheOtherEndWritesAndDisableCloses(bool useTraditionalEvents)
+        {
+            using var port = _provider.GetPort(useTraditionalEvents);
+            Assert.IsType<SerialPortWrapper>(port);
+            port.PortName = PortEnd;
+            var receiver = new Receiver(5);
+            await port.Enable(receiver);
+            Assert.True(port.IsOpen);
+
+            using (var other = new FileStream(OtherEnd, FileMode.Open, FileAccess.Write))
+            {
+                other.Write(new byte[] { 1, 2, 3, 4, 5 });
+                other.Flush();
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, await receiver.Received.Task.WaitAsync(Wait));
+            }
+
+            await port.Disable().WaitAsync(Wait);
+            Assert.False(port.IsOpen);
+        }
+
+        [Fact]
+        public async Task WritesArriveAtTheOtherEnd()
+        {
+            using var port = _provider.GetPort();
+            port.PortName = PortEnd;
+            await port.Enable(new Receiver(0));
+            using var other = new FileStream(OtherEnd, FileMode.Open, FileAccess.Read);
+
+            await port.Write(new byte[] { 0x41, 0x42 });
+            await port.Write("cd");
+
+            var read = new byte[4];
+            var total = 0;
+            while (total < read.Length)
+            {
+                total += await other.ReadAsync(read, total, read.Length - total).WaitAsync(Wait);
+            }
+            Assert.Equal("ABcd", Encoding.ASCII.GetString(read));
+            await port.Disable().WaitAsync(Wait);
+        }
+
+        [Fact]
+        public void GetPortNamesListsThePlatformsPorts()
+        {
+            Assert.Equal(System.IO.Ports.SerialPort.GetPortNames().OrderBy(n => n), _provider.GetPortNames().OrderBy(n => n));
+        }
+
+        private sealed class Receiver : ISerialDataReceiver
+        {
+            private readonly MemoryStream _data = new MemoryStream();
+            private readonly int _expected;
+
+            public Receiver(int expected) => _expected = expected;
+
+            public TaskCompletionSource<byte[]> Received { get; } = new TaskCompletionSource<byte[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            public void ReceiveData(Span<byte> data)
+            {
+                _data.Write(data);
+                if (_data.Length >= _expected)
+                {
+                    Received.TrySetResult(_data.ToArray());
+                }
+            }
+        }
+    }
+}
