@@ -84,7 +84,7 @@ namespace SELVEREN.Common.Configurations
                 // Looked up only for the warning message.
                 DeviceConfiguration existing = _configurations.Keys.FirstOrDefault(config => config.Key == configuration.Key);
                 _logger.WarnFormatted("Configuration {0} already existed in the container previously.  Removing previous {1} and re-adding {0}.", configuration, existing);
-                RemoveConfiguration(configuration, groupKey);
+                RemoveConfiguration(configuration, _configurations[configuration].GroupKey);
             }
 
             ConfigurationGroup group = _groups[groupKey];
