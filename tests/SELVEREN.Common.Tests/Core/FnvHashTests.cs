@@ -3,7 +3,7 @@ using System.Text;
 using SELVEREN.Common;
 using Xunit;
 
-namespace SELVEREN.Common.Tests
+namespace SELVEREN.Common.Tests.Core
 {
     public class FnvHashTests
     {

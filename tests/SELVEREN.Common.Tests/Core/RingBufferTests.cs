@@ -1,0 +1,46 @@
+using System;
+using SELVEREN.Common;
+using Xunit;
+
+namespace SELVEREN.Common.Tests.Core
+{
+    public class RingBufferTests
+    {
+        [Fact]
+        public void AddPeekAndRemoveAcrossTheWrapPoint()
+        {
+            var buffer = new RingBuffer<int>(4);
+            Assert.Equal(3, buffer.Add(new[] { 1, 2, 3 }));
+            Assert.Equal(new[] { 1, 2 }, buffer.Remove(2));
+
+            Assert.Equal(3, buffer.Add(new[] { 4, 5, 6 }));
+            Assert.Equal(new[] { 3, 4, 5, 6 }, buffer.Peek(4));
+            Assert.Equal(4, buffer.Count);
+            Assert.Equal(new[] { 3, 4, 5, 6 }, buffer.Remove(4));
+            Assert.Equal(0, buffer.Count);
+            Assert.Throws<ArgumentException>(() => buffer.Remove(1));
+        }
+
+        [Theory]
+        [InlineData(RingBuffer<int>.OverflowBehavior.Discard, 1, new[] { 1, 2, 3, 4 })]
+        [InlineData(RingBuffer<int>.OverflowBehavior.Overwrite, 3, new[] { 3, 4, 5, 6 })]
+        public void OverflowDiscardsOrOverwrites(RingBuffer<int>.OverflowBehavior behavior, int written, int[] kept)
+        {
+            var buffer = new RingBuffer<int>(4, behavior);
+            buffer.Add(new[] { 1, 2, 3 });
+
+            Assert.Equal(written, buffer.Add(new[] { 4, 5, 6 }));
+            Assert.Equal(kept, buffer.Remove(4));
+        }
+
+        [Fact]
+        public void OverflowThrowsAndKeepsTheContents()
+        {
+            var buffer = new RingBuffer<int>(4);
+            buffer.Add(new[] { 1, 2, 3 });
+
+            Assert.Throws<InvalidOperationException>(() => buffer.Add(new[] { 4, 5 }));
+            Assert.Equal(new[] { 1, 2, 3 }, buffer.Peek(3));
+        }
+    }
+}

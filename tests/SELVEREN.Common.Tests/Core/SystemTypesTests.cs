@@ -1,0 +1,116 @@
+extern alias common;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reactive.Disposables;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+using BlockingCollection = common::System.Collections.Concurrent.BlockingCollection<int>;
+using ConcurrentQueue = common::System.Collections.Concurrent.ConcurrentQueue<int>;
+
+namespace SELVEREN.Common.Tests.Core
+{
+    public class SystemTypesTests
+    {
+        [Fact]
+        public void BoundedAddWaitsForATake()
+        {
+            using var collection = new BlockingCollection(1);
+            collection.Add(1);
+
+            var adding = new Thread(() => collection.Add(2));
+            adding.Start();
+            Assert.False(adding.Join(100));
+
+            Assert.Equal(1, collection.Take());
+            Assert.True(adding.Join(TimeSpan.FromSeconds(5)));
+            Assert.Equal(2, collection.Take());
+            Assert.False(collection.TryTake(out _, 100));
+        }
+
+        [Fact]
+        public void CompleteAddingEndsTheConsumingEnumerable()
+        {
+            using var collection = new BlockingCollection();
+            collection.Add(3);
+            collection.Add(4);
+
+            List<int> consumed = null;
+            var consumer = new Thread(() => consumed = collection.GetConsumingEnumerable().ToList());
+            consumer.Start();
+            Assert.False(consumer.Join(100));
+            collection.CompleteAdding();
+
+            Assert.True(consumer.Join(TimeSpan.FromSeconds(5)));
+            Assert.Equal(new[] { 3, 4 }, consumed);
+            Assert.Throws<InvalidOperationException>(() => collection.Add(5));
+        }
+
+        [Fact]
+        public void ConcurrentQueueIsFirstInFirstOut()
+        {
+            var queue = new ConcurrentQueue();
+            queue.Enqueue(1);
+            queue.Enqueue(2);
+
+            foreach (var item in queue)
+                queue.Enqueue(item + 10);
+
+            Assert.True(queue.TryPeek(out var head) && head == 1);
+            Assert.True(queue.TryDequeue(out var first) && first == 1);
+            Assert.Equal(new[] { 2, 11, 12 }, queue.ToArray());
+            while (queue.TryDequeue(out _)) { }
+            Assert.True(queue.IsEmpty);
+            Assert.False(queue.TryPeek(out _));
+        }
+
+        [Fact]
+        public void CollectionAndExpressionHelpers()
+        {
+            var collection = new ObservableCollection<int> { 1 };
+            var notices = 0;
+            collection.CollectionChanged += (s, e) => notices++;
+            collection.AddRange(new[] { 2, 3 });
+            Assert.Equal(new[] { 1, 2, 3 }, collection);
+            Assert.Equal(2, notices);
+
+            var node = new Node("x");
+            Expression<Func<string>> member = () => node.Name;
+            Assert.Equal("Name", member.GetPropertyName());
+            Assert.Equal("Depth", ExpressionExtensions.GetPropertyName<Node>(n => n.Depth));
+            Assert.Null(((Expression<Func<string>>)null).GetPropertyName());
+
+            var tree = new[] { new Node("a", new Node("b", new Node("d")), new Node("c")), new Node("e") };
+            Assert.Equal("abdce", string.Concat(tree.Descendants(n => n.Children).Select(n => n.Name)));
+        }
+
+        [Fact]
+        public async Task AsyncDisposableRunsItsDisposeOnce()
+        {
+            var runs = 0;
+            var disposable = AsyncDisposable.Create(() => { runs++; return default; });
+
+            await disposable.DisposeAsync();
+            await disposable.DisposeAsync();
+
+            Assert.Equal(1, runs);
+            Assert.Throws<ArgumentNullException>(() => AsyncDisposable.Create(null));
+        }
+
+        private class Node
+        {
+            public Node(string name, params Node[] children)
+            {
+                Name = name;
+                Children = children.Length == 0 ? null : children;
+            }
+
+            public string Name { get; }
+            public int Depth { get; set; }
+            public IEnumerable<Node> Children { get; }
+        }
+    }
+}
