@@ -11,25 +11,15 @@ namespace SELVEREN.Common.Logging
     /// </summary>
     public class Airbrake
     {
+        private const int TimeoutMilliseconds = 5000;
         private readonly Uri _noticeUrl;
         private readonly IHttpServer _httpServer;
 
         public Airbrake(Uri noticeUrl, IHttpServer httpServer)
         {
-            if (noticeUrl == null)
-            {
-                throw new ArgumentNullException("noticeUrl");
-            }
-            if (httpServer == null)
-            {
-                throw new ArgumentNullException("httpServer");
-            }
             _noticeUrl = noticeUrl;
             _httpServer = httpServer;
-            Timeout = 5000;
         }
-
-        public int Timeout { get; set; }
 
         public void Send(Exception exception, List<KeyValuePair<string, string>> variables)
         {
@@ -44,7 +34,7 @@ namespace SELVEREN.Common.Logging
                 @params = parameters
             };
             var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(notice));
-            _httpServer.PostData(_noticeUrl, data, Timeout, "application/json");
+            _httpServer.PostData(_noticeUrl, data, TimeoutMilliseconds, "application/json");
         }
     }
 }
