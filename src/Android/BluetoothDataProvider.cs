@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Bluetooth;
+using Polly;
 using SELVEREN.Common.Logging;
 
 namespace SELVEREN.Common.Android;
