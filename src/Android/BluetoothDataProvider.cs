@@ -252,8 +252,9 @@ public sealed class BluetoothDataProvider : IBluetoothDataProvider, IAsyncDispos
         }
         catch
         {
-            // On a failed connect no read loop starts, and the error reaches the caller.
+            // On a failed connect no read loop starts, Failed is published and the error reaches the caller.
             _socket.Close();
+            OnConnectionFailed();
             throw;
         }
 
