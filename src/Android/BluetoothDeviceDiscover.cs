@@ -177,12 +177,13 @@ namespace SELVEREN.Common.Android
                 _onDiscovered = onDiscovered ?? throw new ArgumentNullException(nameof(onDiscovered));
                 _adapter = adapter ?? throw new ArgumentNullException(nameof(adapter));
 
-                // On cancellation, the adapter's discovery is cancelled and a pending start wait
-                // fails, which the outer method catches as OperationCanceledException.
+                // On cancellation, the adapter's discovery is cancelled and the pending start and
+                // finish waits fail, which the outer method catches as OperationCanceledException.
                 cancellationToken.Register(() =>
                 {
                     SignalStop();
                     _receivedStartCompletion.TrySetCanceled();
+                    _receivedFinishplCompletion.TrySetCanceled();
                 });
             }
 
