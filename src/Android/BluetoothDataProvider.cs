@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Bluetooth;
+using Polly;
 using SELVEREN.Common.Logging;
 
 namespace SELVEREN.Common.Android;
@@ -251,8 +252,9 @@ public sealed class BluetoothDataProvider : IBluetoothDataProvider, IAsyncDispos
         }
         catch
         {
-            // On a failed connect no read loop starts, and the error reaches the caller.
+            // On a failed connect no read loop starts, Failed is published and the error reaches the caller.
             _socket.Close();
+            OnConnectionFailed();
             throw;
         }
 
