@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using SELVEREN.Common.Tests.Licensing;
 using SELVEREN.Common.Web;
 using Xunit;
 
@@ -14,7 +14,7 @@ namespace SELVEREN.Common.Tests.Core
         [Fact]
         public void IsAvailableAndPostDataAgainstALocalListener()
         {
-            var port = FreePort();
+            var port = LocalHttpListener.FreePort();
             using var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
@@ -23,19 +23,10 @@ namespace SELVEREN.Common.Tests.Core
 
             Assert.True(server.IsAvailable(new Uri($"http://127.0.0.1:{port}/ok")));
             Assert.False(server.IsAvailable(new Uri($"http://127.0.0.1:{port}/fail")));
-            Assert.False(server.IsAvailable(new Uri($"http://127.0.0.1:{FreePort()}/ok")));
+            Assert.False(server.IsAvailable(new Uri($"http://127.0.0.1:{LocalHttpListener.FreePort()}/ok")));
             Assert.Equal("got:hello", server.PostData(new Uri($"http://127.0.0.1:{port}/echo"), Encoding.UTF8.GetBytes("hello"), 3000, "text/plain"));
 
             listener.Stop();
-        }
-
-        private static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         private static async Task Serve(HttpListener listener)
