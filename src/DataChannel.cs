@@ -229,7 +229,6 @@ public sealed class DataChannel<T> : IDisposable
     private readonly Channel<T>                       _channel;
     private readonly Func<T, CancellationToken, Task> _handler;
     private readonly Action<Exception>                _errorHandler;
-    private readonly CancellationTokenSource          _cancellation = new CancellationTokenSource();
     private readonly Task                             _reader;
 
     internal DataChannel(Func<T, CancellationToken, Task> handler, Action<Exception> errorHandler, Channel<T> channel)
@@ -253,12 +252,11 @@ public sealed class DataChannel<T> : IDisposable
 
     private async Task ReadLoop()
     {
-        var token = _cancellation.Token;
         await foreach (var item in _channel.Reader.ReadAllAsync().ConfigureAwait(false))
         {
             try
             {
-                await _handler(item, token).ConfigureAwait(false);
+                await _handler(item, CancellationToken.None).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -270,9 +268,6 @@ public sealed class DataChannel<T> : IDisposable
     public void Dispose()
     {
         if (_channel.Writer.TryComplete())
-        {
             _reader.Wait();
-            _cancellation.Dispose();
-        }
     }
 }

@@ -16,7 +16,5 @@ namespace SELVEREN.Common.Units
         }
 
         public string Name { get; }
-
-        public override string ToString() => Name;
     }
 }
