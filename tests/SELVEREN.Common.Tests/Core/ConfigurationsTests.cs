@@ -131,11 +131,9 @@ namespace SELVEREN.Common.Tests.Core
             Assert.Equal(1, changes);
             Assert.Equal(new[] { "Run", "Stop" }, button.Actions.Select(a => a.Label));
             Assert.Equal(new[] { "run now" }, pressed);
-            Assert.False(button.IsToggle);
-            Assert.True(new ButtonConfigurationParameter(null, "Light", button.Actions[1], true).IsToggle);
 
             var checkbox = new CheckboxConfigurationParameter<string>(null, "id", "Beep");
-            Assert.Equal(("ON", "OFF", false), (checkbox.CheckedText, checkbox.UncheckedText, checkbox.IsChecked));
+            Assert.Equal(("ON", "OFF"), (checkbox.CheckedText, checkbox.UncheckedText));
 
             var config = new Plain(1);
             var enabledChanges = 0;

@@ -17,8 +17,8 @@ namespace SELVEREN.Common.Tests.Core
         [InlineData("plain", ",", "plain")]
         [InlineData("a,b", ",", "\"a,b\"")]
         [InlineData("a,b", ";", "a,b")]
-        [InlineData("a;b", ";", "\"a;b\"")]
         [InlineData("say \"hi\"", ",", "\"say \"\"hi\"\"\"")]
+        [InlineData("two\r\nlines", ",", "\"two\r\nlines\"")]
         [InlineData(" lead", ",", "\" lead\"")]
         [InlineData("trail ", ",", "\"trail \"")]
         [InlineData("", ",", "\"\"")]
@@ -59,8 +59,7 @@ namespace SELVEREN.Common.Tests.Core
                                                          canceller = new Thread(() => cancelled = exporter.Cancel());
                                                          canceller.Start();
                                                          // Cancel waits for the loop's signal before the next row.
-                                                         while (canceller.ThreadState != ThreadState.WaitSleepJoin)
-                                                             Thread.Sleep(1);
+                                                         Assert.True(SpinWait.SpinUntil(() => canceller.ThreadState == ThreadState.WaitSleepJoin || !canceller.IsAlive, 5000));
                                                      }, e => exporter = e);
             canceller.Join();
 

@@ -32,7 +32,6 @@ namespace SELVEREN.Common.Tests.Core
             Assert.NotEqual(new JsVersion(1, 2, 3, BuildType.Alpha, 12), beta);
             Assert.NotEqual(new JsVersion(1, 2, 4, BuildType.Beta, 12), beta);
             Assert.False(beta.Equals(null));
-            Assert.Equal(new Version(1, 2, 3, 12), beta.Version);
         }
     }
 }

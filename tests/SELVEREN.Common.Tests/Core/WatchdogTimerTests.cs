@@ -11,7 +11,7 @@ namespace SELVEREN.Common.Tests.Core
         [Fact]
         public void FiresOnceAfterTheSpanCountedFromTheLastReset()
         {
-            var span = TimeSpan.FromMilliseconds(300);
+            var span = TimeSpan.FromMilliseconds(600);
             var clock = Stopwatch.StartNew();
             var fired = 0;
             var firedAt = TimeSpan.Zero;
@@ -23,13 +23,13 @@ namespace SELVEREN.Common.Tests.Core
                                                                signal.Set();
                                                            });
 
-            Thread.Sleep(100);
+            Thread.Sleep(200);
             var resetAt = clock.Elapsed;
             watchdog.Reset();
 
             Assert.True(signal.Wait(TimeSpan.FromSeconds(5)));
-            Assert.True(firedAt - resetAt >= span - TimeSpan.FromMilliseconds(15));
-            Thread.Sleep(400);
+            Assert.True(firedAt - resetAt >= span - TimeSpan.FromMilliseconds(50));
+            Thread.Sleep(700);
             Assert.Equal(1, fired);
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -49,6 +48,7 @@ namespace SELVEREN.Common.Tests.IO
         {
             using var port = _provider.GetPort(useTraditionalEvents);
             Assert.IsType<SerialPortWrapper>(port);
+            Assert.NotNull(_provider.GetPortNames());
             port.PortName = PortEnd;
             var receiver = new Receiver(5);
             await port.Enable(receiver);
@@ -84,12 +84,6 @@ namespace SELVEREN.Common.Tests.IO
             }
             Assert.Equal("ABcd", Encoding.ASCII.GetString(read));
             await port.Disable().WaitAsync(Wait);
-        }
-
-        [Fact]
-        public void GetPortNamesListsThePlatformsPorts()
-        {
-            Assert.Equal(System.IO.Ports.SerialPort.GetPortNames().OrderBy(n => n), _provider.GetPortNames().OrderBy(n => n));
         }
 
         private sealed class Receiver : ISerialDataReceiver

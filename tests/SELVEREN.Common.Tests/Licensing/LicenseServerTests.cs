@@ -26,11 +26,11 @@ namespace SELVEREN.Common.Tests.Licensing
         [Fact]
         public void RequestsComeBackWithTheServersRefusal()
         {
-            var http = new RefusingHttpServer { Reply = () => RefusingHttpServer.Refusal(3) };
+            var http = new RefusingHttpServer { ErrorCode = 3 };
             var server = new LicenseServer(http);
 
             var activation = server.ActivateLicense(new TestLicense { SerialNumber = "SER-1" }, "ABCD1234EFGH5678", new Version(1, 0));
-            http.Reply = () => RefusingHttpServer.Refusal(4);
+            http.ErrorCode = 4;
             var info = server.GetLicenseInfoFromServer("SER-1", "ABCD1234EFGH5678");
 
             Assert.Equal(LicenseCloudRequestStatus.SerialNumberInvalid, activation.RequestResult.Status);
@@ -42,8 +42,8 @@ namespace SELVEREN.Common.Tests.Licensing
         [Fact]
         public void PostsRetryCountTimesThenReportTimeoutOrError()
         {
-            var timingOut = new RefusingHttpServer { Reply = () => throw new TimeoutException() };
-            var failing = new RefusingHttpServer { Reply = () => throw new IOException("down") };
+            var timingOut = new RefusingHttpServer { Failure = new TimeoutException() };
+            var failing = new RefusingHttpServer { Failure = new IOException("down") };
 
             var timedOut = new LicenseServer(timingOut) { RetryCount = 2 }.GetLicenseInfoFromServer("SER-1", "REG");
             var error = new LicenseServer(failing).GetLicenseInfoFromServer("SER-1", "REG");

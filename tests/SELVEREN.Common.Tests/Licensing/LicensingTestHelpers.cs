@@ -41,17 +41,18 @@ namespace SELVEREN.Common.Tests.Licensing
     /// <summary>Hands LicenseServer a refusal (or throws) instead of reaching its fixed URLs.</summary>
     public class RefusingHttpServer : IHttpServer
     {
-        public Func<string> Reply { get; set; } = () => Refusal(4);
+        public int ErrorCode { get; set; } = 4;
+        public Exception Failure { get; set; }
         public int Posts { get; private set; }
-
-        public static string Refusal(int errorCode) => $"<MessageXML><error><errorcode>{errorCode}</errorcode></error></MessageXML>";
 
         public bool IsAvailable(Uri serverUri) => false;
 
         public string PostData(Uri postUri, byte[] data, int timeout, string contentType)
         {
             Posts++;
-            return Reply();
+            if (Failure != null)
+                throw Failure;
+            return $"<MessageXML><error><errorcode>{ErrorCode}</errorcode></error></MessageXML>";
         }
     }
 

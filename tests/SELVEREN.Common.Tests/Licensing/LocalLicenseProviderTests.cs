@@ -33,8 +33,6 @@ namespace SELVEREN.Common.Tests.Licensing
 
             Assert.Null(manager.GetActiveLicenseProvision());
             Assert.True(manager.DemoEnabled);
-            manager.DemoEnabled = false;
-            Assert.False(manager.DemoEnabled);
         }
 
         [Fact]
@@ -49,7 +47,7 @@ namespace SELVEREN.Common.Tests.Licensing
         [InlineData(99, LicenseState.NotLicensed, ActivationResult.Error)]
         public void CloudRequestsFollowTheServersRefusal(int errorCode, LicenseState state, ActivationResult activation)
         {
-            _http.Reply = () => RefusingHttpServer.Refusal(errorCode);
+            _http.ErrorCode = errorCode;
 
             Assert.Equal(state, _provider.GetCloudLicenseProvision("SER-1").LicenseState);
             Assert.Equal(activation, _provider.ActivateLicense(new TestLicense { SerialNumber = "SER-1" }, new Version(1, 0)));

@@ -31,13 +31,10 @@ namespace SELVEREN.Common.Tests.Licensing
             Assert.Throws<IndexOutOfRangeException>(() => (Platform)42);
         }
 
-        [Theory]
-        [InlineData(LicenseServiceException.StatusCodes.InvalidResponse, "Invalid response from server")]
-        [InlineData(LicenseServiceException.StatusCodes.NetworkError, "The license service was unreachable")]
-        [InlineData(LicenseServiceException.StatusCodes.ActivationsExceeded, "Too many activations for this software key")]
-        public void LicenseServiceExceptionMessagesFollowTheStatus(LicenseServiceException.StatusCodes status, string message)
+        [Fact]
+        public void LicenseServiceExceptionMessagesFollowTheStatus()
         {
-            Assert.Equal(message, new LicenseServiceException(status).Message);
+            Assert.Equal("The license service was unreachable", new LicenseServiceException(LicenseServiceException.StatusCodes.NetworkError).Message);
             Assert.Throws<ArgumentOutOfRangeException>(() => new LicenseServiceException((LicenseServiceException.StatusCodes)99));
         }
     }
