@@ -36,7 +36,6 @@ namespace SELVEREN.Common.Configurations
             }
 
             var newGroup = new ConfigurationGroup(groupKey, displayName, sortOrder);
-            _groups.Add(groupKey, newGroup);
             if (parentKey == RootGroup)
             {
                 _root.Children.Add(newGroup);
@@ -47,6 +46,7 @@ namespace SELVEREN.Common.Configurations
                 ConfigurationGroup parent = _groups[parentKey];
                 parent.Children.Add(newGroup);
             }
+            _groups.Add(groupKey, newGroup);
         }
 
         public bool HasConfigurationGroup(int groupKey)

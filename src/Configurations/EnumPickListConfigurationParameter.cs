@@ -136,10 +136,9 @@ namespace SELVEREN.Common.Configurations
                 {
                     return number;
                 }
-                // A string that matches nothing gives null from GetValueFromString, and unboxing
-                // that null throws NullReferenceException.
-                var type = (T)GetValueFromString(input);
-                return Convert.ToInt32(type);
+                // A string that matches nothing gives null from GetValueFromString.
+                var type = GetValueFromString(input);
+                return type == null ? (int?)null : Convert.ToInt32(type);
             }
 
             try

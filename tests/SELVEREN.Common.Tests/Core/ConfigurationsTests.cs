@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using SELVEREN.Common.Configurations;
 using SELVEREN.Common.Logging;
+using SELVEREN.Common.Properties;
 using Xunit;
 
 namespace SELVEREN.Common.Tests.Core
@@ -24,6 +26,12 @@ namespace SELVEREN.Common.Tests.Core
             Assert.Equal(2, Assert.Single(display.Children).GroupKey);
             Assert.True(container.HasConfigurationGroup(2));
             Assert.False(container.HasConfigurationGroup(3));
+
+            // A group whose parent is missing is not kept, so a retry with a valid parent places it.
+            Assert.Throws<KeyNotFoundException>(() => container.RegisterConfigurationGroup(20, "Fonts", 99));
+            Assert.False(container.HasConfigurationGroup(20));
+            container.RegisterConfigurationGroup(20, "Fonts", 1);
+            Assert.Equal(new[] { 2, 20 }, display.Children.Select(c => c.GroupKey));
         }
 
         [Fact]
@@ -97,6 +105,7 @@ namespace SELVEREN.Common.Tests.Core
             Assert.Equal(2, list.GetValueAsInt("Blue colour"));
             Assert.Equal(2, list.GetValueAsInt("blue"));
             Assert.Null(list.GetValueAsInt(""));
+            Assert.Null(list.GetValueAsInt("purple"));
             Assert.Equal("Green colour", list.GetValueAsString(Colour.Green));
             Assert.Equal("Blue colour", list.GetValueAsString(2));
             Assert.Equal("free text", list.GetValueAsString("free text"));
@@ -154,6 +163,17 @@ namespace SELVEREN.Common.Tests.Core
             var wrapped = new ConfigurationWarningException("Failed", new TimeoutException(), Tuple.Create((Action)(() => { }), "Retry"));
             Assert.Equal("TimeoutException", wrapped.Caption);
             Assert.Equal("Retry", Assert.Single(wrapped.Actions).Item2);
+        }
+
+        [Fact]
+        public void EverySharedStringIsInTheResources()
+        {
+            var missing = typeof(CommonResources).GetProperties(BindingFlags.Public | BindingFlags.Static)
+                                                 .Where(p => p.PropertyType == typeof(string) && p.GetValue(null) == null)
+                                                 .Select(p => p.Name);
+
+            Assert.Empty(missing);
+            Assert.Equal("°C", CommonResources.degreeCelsius);
         }
 
         public enum Colour { Red, Green, Blue }
