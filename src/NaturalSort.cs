@@ -80,7 +80,10 @@ namespace SELVEREN.Common
 
         public int CompareTo(object obj)
         {
-            // Any non-string argument, null included, gets -1, placing this instance before it.
+            // Another NaturalSortComparable compares by its string. Any other non-string argument,
+            // null included, gets -1, placing this instance before it.
+            if (obj is NaturalSortComparable other)
+                return CompareTo(other._comparable);
             return obj is string str ? CompareTo(str) : -1;
         }
     }
