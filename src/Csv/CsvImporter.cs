@@ -110,9 +110,8 @@ namespace SELVEREN.Common.Csv
             }
 
             lineNumber++;
-            // Header fields are split but kept as written: surrounding quotes and doubled quotes
-            // are not undone here, unlike data fields.
-            var header = _splitterRegex.Split(currentRow).ToList();
+            // Header fields are unquoted as data fields are.
+            var header = _splitterRegex.Split(currentRow).Select(CleanField).ToList();
 
             NotifyProgressChanged(lineNumber, totalRows);
 
@@ -173,21 +172,7 @@ namespace SELVEREN.Common.Csv
                     List<string> processedFields = new List<string>();
                     foreach (string field in fields)
                     {
-                        string cleanField;
-                        // One pair of surrounding quotes is removed, then doubled quotes collapse:
-                        // "say ""hi""" becomes say "hi".
-                        if (field.Length > 0 && field[0] == DOUBLE_QUOTE && field[field.Length - 1] == DOUBLE_QUOTE)
-                        {
-                            cleanField = field.Substring(1, field.Length - 2);
-                        }
-                        else
-                        {
-                            cleanField = field;
-                        }
-
-                        cleanField = cleanField.Replace(DOUBLE_DOUBLE_QUOTE, DOUBLE_QUOTE.ToString(CultureInfo.InvariantCulture));
-
-                        processedFields.Add(cleanField);
+                        processedFields.Add(CleanField(field));
                     }
 
                     payload.AddData(processedFields);
@@ -230,6 +215,23 @@ namespace SELVEREN.Common.Csv
             }
 
             return new CsvExtraction(payload, parseErrors);
+        }
+
+        private static string CleanField(string field)
+        {
+            string cleanField;
+            // One pair of surrounding quotes is removed, then doubled quotes collapse:
+            // "say ""hi""" becomes say "hi".
+            if (field.Length > 0 && field[0] == DOUBLE_QUOTE && field[field.Length - 1] == DOUBLE_QUOTE)
+            {
+                cleanField = field.Substring(1, field.Length - 2);
+            }
+            else
+            {
+                cleanField = field;
+            }
+
+            return cleanField.Replace(DOUBLE_DOUBLE_QUOTE, DOUBLE_QUOTE.ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>

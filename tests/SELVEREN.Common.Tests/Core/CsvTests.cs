@@ -71,7 +71,7 @@ namespace SELVEREN.Common.Tests.Core
         [Fact]
         public void ImportReadsBackQuotedSeparatorsQuotesAndLineBreaks()
         {
-            var payload = new CsvPayload(new[] { "Name", "Note", "Size" });
+            var payload = new CsvPayload(new[] { "Name; full", "Say \"x\"", "Size" });
             payload.AddData(new[] { "North, upper", "two" + NL + "lines", "3" });
             payload.AddData(new[] { "say \"hi\"", "", " 4 " });
             var (text, _) = Export(payload, true);
