@@ -32,6 +32,25 @@ namespace SELVEREN.Common.Tests.Core
         }
 
         [Fact]
+        public void TimedWaitsLastTheirTimeout()
+        {
+            using var collection = new BlockingCollection(1);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Assert.False(collection.TryTake(out _, 300));
+            Assert.InRange(watch.ElapsedMilliseconds, 250, 5000);
+
+            var adding = Task.Run(() => { Thread.Sleep(150); collection.Add(6); });
+            Assert.True(collection.TryTake(out var taken, 1000));
+            Assert.Equal(6, taken);
+            adding.Wait();
+
+            collection.Add(8);
+            var taking = Task.Run(() => { Thread.Sleep(150); return collection.Take(); });
+            Assert.True(collection.TryAdd(7, 1000));
+            Assert.Equal(8, taking.Result);
+        }
+
+        [Fact]
         public void CompleteAddingEndsTheConsumingEnumerable()
         {
             using var collection = new BlockingCollection();

@@ -82,10 +82,8 @@ namespace System.Collections.Concurrent
                   added = _collection.TryAdd(item);
             }
 
-            // Task.Yield only builds an awaitable and is not awaited, so a full bounded collection
-            // makes this loop spin without pausing.
             if (!added)
-               Task.Yield();
+               Thread.Sleep(20);
          }
 
          // Wakes every consuming enumerator so each rechecks the collection after the new item.
@@ -113,7 +111,7 @@ namespace System.Collections.Concurrent
             }
 
             if (!added)
-               Task.Yield();
+               Thread.Sleep(20);
          }
 
          cancellationToken.ThrowIfCancellationRequested();
@@ -207,7 +205,7 @@ namespace System.Collections.Concurrent
          while (!_collection.TryTake(out item))
          {
             ThrowIfDisposed();
-            Task.Yield();
+            Thread.Sleep(20);
          }
 
          return item;
@@ -222,7 +220,7 @@ namespace System.Collections.Concurrent
          while (!cancellationToken.IsCancellationRequested && !_collection.TryTake(out item))
          {
             ThrowIfDisposed();
-            Task.Yield();
+            Thread.Sleep(20);
          }
 
          cancellationToken.ThrowIfCancellationRequested();
@@ -256,8 +254,7 @@ namespace System.Collections.Concurrent
       public bool TryAdd(T item, int timeout)
       {
          var added = false;
-         // Counts 20 per pass as if each pass took 20 ms, but no pass sleeps, so the real time
-         // spent is far shorter than timeout; a timeout of 0 or less never tries to add.
+         // Each pass that adds nothing pauses 20 ms; a timeout of 0 or less never tries to add.
          for (var ticks = 0; !added && ticks < timeout; ticks += 20)
          {
             ThrowIfDisposed();
@@ -274,7 +271,8 @@ namespace System.Collections.Concurrent
                   added = _collection.TryAdd(item);
             }
 
-            Task.Yield();
+            if (!added)
+               Thread.Sleep(20);
          }
 
          if (added)
@@ -308,10 +306,10 @@ namespace System.Collections.Concurrent
                   added = _collection.TryAdd(item);
             }
 
-            // Does not yield between tries, so a full collection keeps this loop spinning at full
-            // speed until cancelled.
             if (added)
                NotifyConsumingEvents();
+            else
+               Thread.Sleep(20);
          }
 
          cancellationToken.ThrowIfCancellationRequested();
@@ -345,7 +343,7 @@ namespace System.Collections.Concurrent
                break;
             }
 
-            Task.Yield();
+            Thread.Sleep(20);
 
             ticks += 20;
          }
@@ -370,7 +368,7 @@ namespace System.Collections.Concurrent
          while (!(taken = _collection.TryTake(out item)) && ticks < timeout)
          {
             ThrowIfDisposed();
-            Task.Yield();
+            Thread.Sleep(20);
             ticks += 20;
          }
 
@@ -393,7 +391,7 @@ namespace System.Collections.Concurrent
          while (!cancellationToken.IsCancellationRequested && (!(taken = _collection.TryTake(out item)) && ticks < timeout))
          {
             ThrowIfDisposed();
-            Task.Yield();
+            Thread.Sleep(20);
 
             ticks += 20;
          }
