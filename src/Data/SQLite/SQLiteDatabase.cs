@@ -124,8 +124,7 @@ namespace SELVEREN.Common.Data.SQLite
         /// <param name="action">The action.</param>
         public override void ExecuteInTransaction(Action action)
         {
-            // Only the overload taking a SQLiteTransaction is supported; this one always throws.
-            throw new NotSupportedException();
+            ExecuteInTransaction(transaction => action());
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Data.SQLite;
 using System.IO;
+using SELVEREN.Common.Data;
 using SELVEREN.Common.Data.SQLite;
 using SELVEREN.Common.IO;
 using Xunit;
@@ -83,6 +84,16 @@ namespace SELVEREN.Common.Tests.Data
                 throw new InvalidDataException();
             }));
             Assert.Equal(100, Count(db));
+
+            // A caller holding a Database gets the same transaction without a SQLiteTransaction.
+            Database database = db;
+            Assert.Throws<InvalidDataException>(() => database.ExecuteInTransaction(() =>
+            {
+                Insert(null, db, 5);
+                throw new InvalidDataException();
+            }));
+            database.ExecuteInTransaction(() => Insert(null, db, 1));
+            Assert.Equal(101, Count(db));
 
             var full = new FileInfo(file).Length;
             db.ClearTable("Item");
