@@ -151,6 +151,11 @@ namespace SELVEREN.Common.Data
 
 			if (maxVersionToUpdateTo == null)
 			{
+				if (updatePath.Count == 0)
+				{
+					return;
+				}
+
 				maxVersionToUpdateTo = updatePath[updatePath.Count - 1].PostUpdateVersion;
 			}
 

@@ -16,6 +16,7 @@ namespace SELVEREN.Common.Data.Schema
     public class SchemaUpdate
     {
         private const string SchemaFileExtension = ".txt";
+        private const string StatementSeparator = @"^[ \t]*GO[ \t]*\r?$";
 
         private readonly string _schemaPrefix;
         private readonly string _schemaUpdaterPrefix;
@@ -50,9 +51,9 @@ namespace SELVEREN.Common.Data.Schema
 
             PreUpdateVersion = preUpdateVersion;
             PostUpdateVersion = postUpdateVersion;
-            // The schema text is split on every "GO" match. Case matters, and each piece keeps the
-            // text around it, including any newlines.
-            _schema = Regex.Split(schema, "GO", RegexOptions.Compiled);
+            // The schema text is split on each line that holds "GO" alone. Case matters, and each
+            // piece keeps the text around it, including any newlines.
+            _schema = Regex.Split(schema, StatementSeparator, RegexOptions.Multiline | RegexOptions.Compiled);
             _finalizer = finalizer;
         }
 
@@ -105,7 +106,7 @@ namespace SELVEREN.Common.Data.Schema
                     throw (new InvalidOperationException("The schema was not found at the specified resource path."));
 
                 using (var reader = new StreamReader(schemaFileStream))
-                    return Regex.Split(reader.ReadToEnd(), "GO", RegexOptions.Compiled).ToList();
+                    return Regex.Split(reader.ReadToEnd(), StatementSeparator, RegexOptions.Multiline | RegexOptions.Compiled).ToList();
             }
         }
 

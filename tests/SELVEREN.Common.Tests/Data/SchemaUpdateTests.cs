@@ -75,7 +75,7 @@ namespace SELVEREN.Common.Tests.Data
             {
                 SchemaUpdates = new List<SchemaUpdate>
                 {
-                    new SchemaUpdate(V(1, 0), V(1, 1), "CREATE TABLE A (Id INTEGER);\nGO\nCREATE TABLE B (Id INTEGER);\nGO\n", finalizer),
+                    new SchemaUpdate(V(1, 0), V(1, 1), "CREATE TABLE CATEGORY (Id INTEGER);\nGO\nCREATE TABLE B (Id INTEGER);\nGO\n", finalizer),
                     new SchemaUpdate(V(1, 1), V(2, 0), "CREATE TABLE C (Id INTEGER);")
                 }
             };
@@ -85,7 +85,7 @@ namespace SELVEREN.Common.Tests.Data
 
             Assert.True(db.CanUpdate());
             db.Update(V(1, 1));
-            Assert.True(db.HasTable("A") && db.HasTable("B") && !db.HasTable("C"));
+            Assert.True(db.HasTable("CATEGORY") && db.HasTable("B") && !db.HasTable("C"));
             Assert.Equal(1, finalizer.Runs);
             Assert.Equal(V(1, 1), db.GetSchemaVersion());
             Assert.Equal(1, completed);
@@ -94,6 +94,7 @@ namespace SELVEREN.Common.Tests.Data
             Assert.True(db.HasTable("C"));
             Assert.Equal(V(2, 0), db.GetSchemaVersion());
             Assert.False(db.CanUpdate());
+            db.Update();
             Assert.Equal(2, completed);
         }
 
