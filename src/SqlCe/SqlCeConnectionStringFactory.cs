@@ -40,12 +40,11 @@ namespace SELVEREN.Common.SqlCe
         }
 
         /// <summary>
-        /// GetProperties on a creation object already includes the inherited connection properties,
-        /// so both halves of this concatenation list them.
+        /// GetProperties on a creation object already includes the inherited connection properties.
         /// </summary>
         public static string GetSqlCeCreationString(SqlCeCreationParameters parameters)
         {
-            return GetStringForSqlCeConnectionParameters(parameters) + GetStringForSqlCeCreationParameters(parameters);
+            return GetStringForSqlCeCreationParameters(parameters);
         }      
 
         private static string GetStringForSqlCeCreationParameters(SqlCeCreationParameters parameters)

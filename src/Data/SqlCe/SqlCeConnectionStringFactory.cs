@@ -37,14 +37,13 @@ namespace SELVEREN.Common.Data.SqlCe
 
         public static string GetSqlCeCreationString(SqlCeCreationParameters parameters)
         {
-            // The full property list is reflected twice, so every non-default setting, connection
-            // ones included, appears twice in the creation string.
-            return GetStringForSqlCeConnectionParameters(parameters) + GetStringForSqlCeCreationParameters(parameters);
+            return GetStringForSqlCeCreationParameters(parameters);
         }
 
         private static string GetStringForSqlCeCreationParameters(SqlCeCreationParameters parameters)
         {
-            // GetProperties on the runtime type returns both derived and inherited properties.
+            // GetProperties on the runtime type returns both derived and inherited properties, so
+            // the connection settings are listed too.
             return ParseSqlCeConnectionProperties(parameters, parameters.GetType().GetProperties());
         }
 

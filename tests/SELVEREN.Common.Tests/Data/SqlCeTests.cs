@@ -31,18 +31,14 @@ namespace SELVEREN.Common.Tests.Data
             Assert.Equal("Data Source = \"a.sdf\";Max Buffer Size = \"1024\";Mode = \"Shared Read\";",
                 SqlCeConnectionStringFactory.GetSqlCeConnectionString(new SqlCeConnectionParameters
                     { DataSource = "a.sdf", MaxBufferSize = 1024, FileMode = SqlCeFileMode.SharedRead }));
-            var creation = SqlCeConnectionStringFactory.GetSqlCeCreationString(new SqlCeCreationParameters
-                { EncryptionMode = SqlCeEncryptionMode.Ppc2003Compatibility, LocaleId = 1033 });
-            Assert.Contains("Encryption Mode = \"PPC2003 Compatibility\";", creation);
-            Assert.Contains("LCID = \"1033\";", creation);
-            Assert.DoesNotContain("Data Source", creation);
+            // Each non-default key appears once in a creation string.
+            Assert.Equal("Encryption Mode = \"PPC2003 Compatibility\";LCID = \"1033\";Data Source = \"new.sdf\";", SqlCeConnectionStringFactory.GetSqlCeCreationString(new SqlCeCreationParameters
+                { DataSource = "new.sdf", EncryptionMode = SqlCeEncryptionMode.Ppc2003Compatibility, LocaleId = 1033 }));
 
             Assert.Equal("Data Source = \"b.sdf\";", Old.SqlCeConnectionStringFactory.GetSqlCeConnectionString(new Old.SqlCeConnectionParameters("b.sdf", Old.SqlCeFileMode.ReadWrite)));
             Assert.Equal("Data Source = \"b.sdf\";Mode = \"Read Only\";", Old.SqlCeConnectionStringFactory.GetSqlCeConnectionString(new Old.SqlCeConnectionParameters("b.sdf", Old.SqlCeFileMode.ReadOnly)));
             var oldCreation = Old.SqlCeConnectionStringFactory.GetSqlCeCreationString(new Old.SqlCeCreationParameters("c.sdf") { EncryptionMode = Old.SqlCeEncryptionMode.EngineDefault, CaseSensitive = true });
-            Assert.Contains("Mode = \"Exclusive\";", oldCreation);
-            Assert.Contains("Encryption Mode = \"Engine Default\";", oldCreation);
-            Assert.Contains("Case Sensitive = \"True\";", oldCreation);
+            Assert.Equal("Encryption Mode = \"Engine Default\";Case Sensitive = \"True\";Data Source = \"c.sdf\";Mode = \"Exclusive\";", oldCreation);
         }
 
         [Fact]
