@@ -75,11 +75,11 @@ namespace SELVEREN.Common.Licensing
 			};
 			var result = await SendLicenseServerRequest<T>(data, ValidateEndpoint, args);
 
-			// license service returns empty response when there is no active license
+			// license service reports no activations when there is no active license
 			if (result.ActivationCount == 0 && result.UnlockCode == null)
 			{
 				Logger.Warn($"License {data.SoftwareKey} is not activated for {data.RegistrationNumber}");
-				// Errors is assumed non-null on this reply; a null dictionary would throw here.
+				result.Errors ??= new Dictionary<string, string>();
 				result.Errors.Add("not_activated", "License requires activation");
 				// add back in values that were reset
 				result.UnlockCode = data.UnlockCode;
@@ -250,7 +250,7 @@ namespace SELVEREN.Common.Licensing
 						resultContent = resultContent.Substring(resultContent.LastIndexOf("</div>", StringComparison.Ordinal))
 								.Replace("</div>", String.Empty);
 					}
-					return JsonConvert.DeserializeObject<T>(resultContent);
+					return JsonConvert.DeserializeObject<T>(resultContent) ?? throw new LicenseServiceException(LicenseServiceException.StatusCodes.InvalidResponse, resultContent);
 				}
 				catch (Exception ex)
 				{

@@ -30,6 +30,20 @@ namespace SELVEREN.Common.Tests.Licensing
         }
 
         [Fact]
+        public async Task ValidateRepliesWithoutAnErrorMapComeBackCarryingAnError()
+        {
+            using var inactive = new LocalHttpListener("{\"activated\":0}");
+            using var empty = new LocalHttpListener("");
+            var logger = RecordingLogger.Create(out _);
+
+            var notActivated = await new LicenseService(inactive.Url, logger).Validate(NewLicense());
+            var unanswered = await new LicenseService(empty.Url, logger).Validate(NewLicense());
+
+            Assert.Equal(new[] { LicenseErrors.ActivationRequired }, notActivated.Errors.Keys);
+            Assert.Contains(LicenseErrors.ServiceError, unanswered.Errors.Keys);
+        }
+
+        [Fact]
         public async Task UnreachableOrNonJsonServersMarkTheDeviceOffline()
         {
             using var notJson = new LocalHttpListener("<html>busy</html>");
