@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using SELVEREN.Common.Logging;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace SELVEREN.Common.Licensing
 {
@@ -204,14 +205,14 @@ namespace SELVEREN.Common.Licensing
 
 
 		/// <summary>
-		/// Round-trips through JSON to reuse the JsonProperty names as form field names; it needs
-		/// every serialized value to read as a string, so a nested object or list makes the
-		/// deserialize throw.
+		/// Round-trips through JSON to reuse the JsonProperty names as form field names; a nested
+		/// object or list is posted as its JSON text.
 		/// </summary>
 		protected virtual IEnumerable<KeyValuePair<string, string>> GetPostVariables<T>(T data)
 		{
 			var postStr = JsonConvert.SerializeObject(data);
-			return JsonConvert.DeserializeObject<Dictionary<string, string>>(postStr);
+			return JsonConvert.DeserializeObject<Dictionary<string, JToken>>(postStr, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })
+				.Select(pair => new KeyValuePair<string, string>(pair.Key, pair.Value.Type is JTokenType.String or JTokenType.Null ? (string)pair.Value : pair.Value.ToString(Formatting.None)));
 		}
 
 		private async Task<T> SendPostRequest<T>(IEnumerable<KeyValuePair<string, string>> postVariables, string endpoint)

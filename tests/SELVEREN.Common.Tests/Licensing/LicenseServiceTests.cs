@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using SELVEREN.Common.Licensing;
 using SELVEREN.Common.Stubs.LicenseServer;
@@ -16,13 +17,16 @@ namespace SELVEREN.Common.Tests.Licensing
             using var server = new RefusingLicenseServer();
             var service = new LicenseService(server.Url, RecordingLogger.Create(out _));
 
-            var activated = await service.Activate(NewLicense());
+            var devices = new List<LicenseDevice> { new LicenseDevice { DeviceName = "pc", RegistrationNumber = "ABCD1234EFGH5678" }, new LicenseDevice() };
+            var activated = await service.Activate(new JsonLicense { SoftwareKey = "KEY-1", RegistrationNumber = "ABCD1234EFGH5678", Devices = devices }, "WXYZ1234EFGH5678");
+            var reactivated = await service.Activate(activated);
             var validated = await service.Validate(NewLicense());
             var deactivated = await service.Deactivate(NewLicense());
             var registered = await service.Register(new RegistrationData { Email = "user@example.invalid" });
 
             Assert.Contains(LicenseErrors.SoftwareKeyInvalid, activated.Errors.Keys);
             Assert.Null(activated.UnlockCode);
+            Assert.Contains(LicenseErrors.SoftwareKeyRequired, reactivated.Errors.Keys);
             Assert.Equal(new[] { LicenseErrors.SoftwareKeyInvalid, LicenseErrors.ActivationRequired }, validated.Errors.Keys);
             Assert.Equal(("KEY-1", "ABCD1234EFGH5678"), (validated.SoftwareKey, validated.RegistrationNumber));
             Assert.Contains(LicenseErrors.SoftwareKeyInvalid, deactivated.Errors.Keys);
