@@ -280,7 +280,7 @@ namespace SELVEREN.Common.Licensing
                     var error = FindErrorInResponse(response);
                     return error.HasValue ? new LicenseCloudRequestResult(error.Value, response) : new LicenseCloudRequestResult(LicenseCloudRequestStatus.NoError, response);
                 }
-                catch (TimeoutException)
+                catch (Exception e) when (e is TimeoutException || e is WebException { Status: WebExceptionStatus.Timeout })
                 {
                     if (tries == RetryCount)
                     {

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using SELVEREN.Common.Licensing;
 using SELVEREN.Common.Updates;
+using SELVEREN.Common.Web;
 using Xunit;
 
 namespace SELVEREN.Common.Tests.Licensing
@@ -42,7 +45,10 @@ namespace SELVEREN.Common.Tests.Licensing
         [Fact]
         public void PostsRetryCountTimesThenReportTimeoutOrError()
         {
-            var timingOut = new RefusingHttpServer { Failure = new TimeoutException() };
+            using var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            var silentUri = new Uri($"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/");
+            var timingOut = new RefusingHttpServer { Failure = Record.Exception(() => new HttpServer().PostData(silentUri, new byte[0], 200, "text/plain")) };
             var failing = new RefusingHttpServer { Failure = new IOException("down") };
 
             var timedOut = new LicenseServer(timingOut) { RetryCount = 2 }.GetLicenseInfoFromServer("SER-1", "REG");
