@@ -84,7 +84,7 @@ namespace SELVEREN.Common.Licensing
 			// First check if there is a update date parameter
 
 
-			var releaseDateNode = versionNode.SelectSingleNode("location");
+			var releaseDateNode = versionNode.SelectSingleNode("releaseDate");
 			DateTime? releaseDate = null;
 			DateTime exportDate;
 			if (releaseDateNode != null && releaseDateNode.FirstChild != null && !String.IsNullOrEmpty(releaseDateNode.FirstChild.Value))

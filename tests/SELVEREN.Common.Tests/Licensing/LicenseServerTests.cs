@@ -79,7 +79,7 @@ namespace SELVEREN.Common.Tests.Licensing
         {
             var reply = "<MessageXML><updates>"
                         + "<versions><versionNumber>2.1.0.0</versionNumber><location>127.0.0.1/app-2.1.zip</location></versions>"
-                        + "<versions><versionNumber>2.2.0.0</versionNumber><location>127.0.0.1/app-2.2.exe</location></versions>"
+                        + "<versions><versionNumber>2.2.0.0</versionNumber><location>127.0.0.1/app-2.2.exe</location><releaseDate>2024-05-01</releaseDate></versions>"
                         + "</updates></MessageXML>";
 
             var updates = new SoftwareVersionResponse(new LicenseCloudRequestResult(LicenseCloudRequestStatus.NoError, reply), "SER-1", "REG").Updates;
@@ -88,7 +88,7 @@ namespace SELVEREN.Common.Tests.Licensing
             var zip = Assert.IsType<FtpZipSoftwareUpdate>(updates[0]);
             Assert.Equal((new Version(2, 1, 0, 0), "setup.exe"), (zip.Version, zip.InstallExecutableName));
             var exe = Assert.IsType<FtpExeSoftwareUpdate>(updates[1]);
-            Assert.Equal((new Version(2, 2, 0, 0), "app-2.2.exe"), (exe.Version, exe.InstallExecutableName));
+            Assert.Equal((new Version(2, 2, 0, 0), "app-2.2.exe", new DateTime(2024, 5, 1)), (exe.Version, exe.InstallExecutableName, exe.ReleaseDate));
         }
     }
 }
