@@ -25,7 +25,7 @@ namespace SELVEREN.Common.Updates
         }
 
         protected FtpSoftwareUpdate(Version version, string downloadLocation, DateTime? releaseDate)
-            : this(version, downloadLocation, releaseDate, CredentialCache.DefaultNetworkCredentials)
+            : this(version, downloadLocation, releaseDate, new NetworkCredential("anonymous", "anonymous@"))
         {
         }
 

@@ -75,7 +75,7 @@ namespace SELVEREN.Common.Tests.Updates
         public void DownloadsAndExtractsTheZipReportingProgress()
         {
             var directory = Path.Combine(_root, "download");
-            var update = new FtpZipSoftwareUpdate(new Version(2, 0), $"127.0.0.1:{_port}/app.zip", null, "setup.exe", new NetworkCredential("anonymous", "test@"));
+            var update = new FtpZipSoftwareUpdate(new Version(2, 0), $"127.0.0.1:{_port}/app.zip", null, "setup.exe");
             var progress = 0;
             var done = new TaskCompletionSource<DownloadCompleteEventArgs>();
             update.DownloadProgressChanged += (s, e) => Interlocked.Increment(ref progress);
