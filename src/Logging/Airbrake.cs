@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Text;
 using Newtonsoft.Json;
 using SELVEREN.Common.Web;
@@ -34,7 +35,13 @@ namespace SELVEREN.Common.Logging
                 @params = parameters
             };
             var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(notice));
-            _httpServer.PostData(_noticeUrl, data, TimeoutMilliseconds, "application/json");
+            try
+            {
+                _httpServer.PostData(_noticeUrl, data, TimeoutMilliseconds, "application/json");
+            }
+            catch (WebException)
+            {
+            }
         }
     }
 }

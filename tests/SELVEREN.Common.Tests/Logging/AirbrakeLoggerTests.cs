@@ -42,5 +42,17 @@ namespace SELVEREN.Common.Tests.Logging
                 Assert.Contains(nameof(EveryLevelReachesTheInnerLoggerAndErrorsPostANoticeToAirbrake), (string)notice["errors"][0]["backtrace"]);
             }
         }
+
+        [Fact]
+        public void ErrorsStillReachTheInnerLoggerWhenAirbrakeCannotBeReached()
+        {
+            var airbrake = new Airbrake(new Uri($"http://127.0.0.1:{LocalHttpListener.FreePort()}/notices"), new HttpServer());
+            var logger = new AirbrakeLogger(airbrake, RecordingLogger.Create(out var calls));
+
+            logger.Error("m", new InvalidOperationException("boom"));
+            logger.Fatal("m", new InvalidOperationException("boom"));
+
+            Assert.Equal(new[] { "Error/2", "Fatal/2" }, calls);
+        }
     }
 }
