@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using SELVEREN.Common.Logging;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace SELVEREN.Common.Licensing
 {
@@ -75,11 +76,11 @@ namespace SELVEREN.Common.Licensing
 			};
 			var result = await SendLicenseServerRequest<T>(data, ValidateEndpoint, args);
 
-			// license service returns empty response when there is no active license
+			// license service reports no activations when there is no active license
 			if (result.ActivationCount == 0 && result.UnlockCode == null)
 			{
 				Logger.Warn($"License {data.SoftwareKey} is not activated for {data.RegistrationNumber}");
-				// Errors is assumed non-null on this reply; a null dictionary would throw here.
+				result.Errors ??= new Dictionary<string, string>();
 				result.Errors.Add("not_activated", "License requires activation");
 				// add back in values that were reset
 				result.UnlockCode = data.UnlockCode;
@@ -204,14 +205,14 @@ namespace SELVEREN.Common.Licensing
 
 
 		/// <summary>
-		/// Round-trips through JSON to reuse the JsonProperty names as form field names; it needs
-		/// every serialized value to read as a string, so a nested object or list makes the
-		/// deserialize throw.
+		/// Round-trips through JSON to reuse the JsonProperty names as form field names; a nested
+		/// object or list is posted as its JSON text.
 		/// </summary>
 		protected virtual IEnumerable<KeyValuePair<string, string>> GetPostVariables<T>(T data)
 		{
 			var postStr = JsonConvert.SerializeObject(data);
-			return JsonConvert.DeserializeObject<Dictionary<string, string>>(postStr);
+			return JsonConvert.DeserializeObject<Dictionary<string, JToken>>(postStr, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })
+				.Select(pair => new KeyValuePair<string, string>(pair.Key, pair.Value.Type is JTokenType.String or JTokenType.Null ? (string)pair.Value : pair.Value.ToString(Formatting.None)));
 		}
 
 		private async Task<T> SendPostRequest<T>(IEnumerable<KeyValuePair<string, string>> postVariables, string endpoint)
@@ -250,7 +251,7 @@ namespace SELVEREN.Common.Licensing
 						resultContent = resultContent.Substring(resultContent.LastIndexOf("</div>", StringComparison.Ordinal))
 								.Replace("</div>", String.Empty);
 					}
-					return JsonConvert.DeserializeObject<T>(resultContent);
+					return JsonConvert.DeserializeObject<T>(resultContent) ?? throw new LicenseServiceException(LicenseServiceException.StatusCodes.InvalidResponse, resultContent);
 				}
 				catch (Exception ex)
 				{

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using SELVEREN.Common.Licensing;
 using SELVEREN.Common.Updates;
+using SELVEREN.Common.Web;
 using Xunit;
 
 namespace SELVEREN.Common.Tests.Licensing
@@ -42,7 +45,10 @@ namespace SELVEREN.Common.Tests.Licensing
         [Fact]
         public void PostsRetryCountTimesThenReportTimeoutOrError()
         {
-            var timingOut = new RefusingHttpServer { Failure = new TimeoutException() };
+            using var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            var silentUri = new Uri($"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}/");
+            var timingOut = new RefusingHttpServer { Failure = Record.Exception(() => new HttpServer().PostData(silentUri, new byte[0], 200, "text/plain")) };
             var failing = new RefusingHttpServer { Failure = new IOException("down") };
 
             var timedOut = new LicenseServer(timingOut) { RetryCount = 2 }.GetLicenseInfoFromServer("SER-1", "REG");
@@ -73,7 +79,7 @@ namespace SELVEREN.Common.Tests.Licensing
         {
             var reply = "<MessageXML><updates>"
                         + "<versions><versionNumber>2.1.0.0</versionNumber><location>127.0.0.1/app-2.1.zip</location></versions>"
-                        + "<versions><versionNumber>2.2.0.0</versionNumber><location>127.0.0.1/app-2.2.exe</location></versions>"
+                        + "<versions><versionNumber>2.2.0.0</versionNumber><location>127.0.0.1/app-2.2.exe</location><releaseDate>2024-05-01</releaseDate></versions>"
                         + "</updates></MessageXML>";
 
             var updates = new SoftwareVersionResponse(new LicenseCloudRequestResult(LicenseCloudRequestStatus.NoError, reply), "SER-1", "REG").Updates;
@@ -82,7 +88,7 @@ namespace SELVEREN.Common.Tests.Licensing
             var zip = Assert.IsType<FtpZipSoftwareUpdate>(updates[0]);
             Assert.Equal((new Version(2, 1, 0, 0), "setup.exe"), (zip.Version, zip.InstallExecutableName));
             var exe = Assert.IsType<FtpExeSoftwareUpdate>(updates[1]);
-            Assert.Equal((new Version(2, 2, 0, 0), "app-2.2.exe"), (exe.Version, exe.InstallExecutableName));
+            Assert.Equal((new Version(2, 2, 0, 0), "app-2.2.exe", new DateTime(2024, 5, 1)), (exe.Version, exe.InstallExecutableName, exe.ReleaseDate));
         }
     }
 }
