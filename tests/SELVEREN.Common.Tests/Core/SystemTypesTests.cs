@@ -39,15 +39,20 @@ namespace SELVEREN.Common.Tests.Core
             Assert.False(collection.TryTake(out _, 300));
             Assert.InRange(watch.ElapsedMilliseconds, 250, 5000);
 
-            var adding = Task.Run(() => { Thread.Sleep(150); collection.Add(6); });
+            // Threads of their own, so a busy thread pool cannot delay them past the timeout.
+            var adding = new Thread(() => { Thread.Sleep(150); collection.Add(6); });
+            adding.Start();
             Assert.True(collection.TryTake(out var taken, 1000));
             Assert.Equal(6, taken);
-            adding.Wait();
+            adding.Join();
 
             collection.Add(8);
-            var taking = Task.Run(() => { Thread.Sleep(150); return collection.Take(); });
+            var took = 0;
+            var taking = new Thread(() => { Thread.Sleep(150); took = collection.Take(); });
+            taking.Start();
             Assert.True(collection.TryAdd(7, 1000));
-            Assert.Equal(8, taking.Result);
+            taking.Join();
+            Assert.Equal(8, took);
         }
 
         [Fact]
