@@ -269,9 +269,7 @@ namespace SELVEREN.Common.IO.Ports
       {
         try
         {
-          // The count requested is capped by BytesToRead; when nothing is buffered this asks for
-          // zero bytes.
-          var bytesRead = await BaseStream.ReadAsync(_buffer, 0, Math.Min(BytesToRead, _buffer.Length), cancellationToken).ConfigureAwait(false);
+          var bytesRead = await BaseStream.ReadAsync(_buffer, 0, _buffer.Length, cancellationToken).ConfigureAwait(false);
           if (bytesRead > 0)
           {
             dataReceiver.ReceiveData(_buffer.AsSpan().Slice(0, bytesRead));
