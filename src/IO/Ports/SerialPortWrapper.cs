@@ -73,6 +73,7 @@ namespace SELVEREN.Common.IO.Ports
         // Cancels the read loop so it ends before Close below.
         _portReadCancellationSource?.Cancel();
         _portReadCancellationSource?.Dispose();
+        _portReadCancellationSource = null;
 
         if (_readtask != null)
         {
