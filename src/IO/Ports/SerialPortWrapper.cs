@@ -89,6 +89,7 @@ namespace SELVEREN.Common.IO.Ports
           }
         }
         Close();
+        RaisePortChanged(new SerialPortChangedEventArgs(this, SerialPortChangedEventType.PortOpenChanged, false));
       }
       finally
       {
@@ -108,6 +109,7 @@ namespace SELVEREN.Common.IO.Ports
         // Force on both lines for maximum power on the bus
         DtrEnable = true;
         RtsEnable = true;
+        RaisePortChanged(new SerialPortChangedEventArgs(this, SerialPortChangedEventType.PortOpenChanged, false));
 
         if (_useTraditionalEvents)
         {
