@@ -47,12 +47,15 @@ namespace SELVEREN.Common.Tests.IO
         public async Task EnableDeliversWhatTheOtherEndWritesAndDisableCloses(bool useTraditionalEvents)
         {
             using var port = _provider.GetPort(useTraditionalEvents);
-            Assert.IsType<SerialPortWrapper>(port);
+            var wrapper = Assert.IsType<SerialPortWrapper>(port);
+            var openChanges = 0;
+            wrapper.PortChanged += (_, _) => openChanges++;
             Assert.NotNull(_provider.GetPortNames());
             port.PortName = PortEnd;
             var receiver = new Receiver(5);
             await port.Enable(receiver);
             Assert.True(port.IsOpen);
+            Assert.Equal(1, openChanges);
 
             using (var other = new FileStream(OtherEnd, FileMode.Open, FileAccess.Write))
             {
@@ -63,6 +66,9 @@ namespace SELVEREN.Common.Tests.IO
 
             await port.Disable().WaitAsync(Wait);
             Assert.False(port.IsOpen);
+            Assert.Equal(2, openChanges);
+            await port.Disable().WaitAsync(Wait);
+            await wrapper.DisposeAsync();
         }
 
         [Fact]
