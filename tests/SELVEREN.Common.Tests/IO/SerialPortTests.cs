@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,7 +15,9 @@ namespace SELVEREN.Common.Tests.IO
     /// <summary>
     /// Each test gets a fresh pseudo-terminal pair from socat: the library opens one end as its port,
     /// the test reads and writes the other end as a plain file.
+    /// The class runs alone, after the others, so their threads do not count in its CPU check.
     /// </summary>
+    [Collection("Serial"), CollectionDefinition("Serial", DisableParallelization = true)]
     public sealed class SerialPortTests : IDisposable
     {
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
@@ -91,6 +95,31 @@ namespace SELVEREN.Common.Tests.IO
             Assert.Equal("ABcd", Encoding.ASCII.GetString(read));
             await port.Disable().WaitAsync(Wait);
         }
+
+        [Fact]
+        public async Task IdleReadLoopWaitsAndAFarEndGoneReportsReadFail()
+        {
+            await using var port = (SerialPortWrapper)_provider.GetPort();
+            port.PortName = PortEnd;
+            var failed = new TaskCompletionSource<SerialError>(TaskCreationOptions.RunContinuationsAsynchronously);
+            port.ErrorReceived += (_, e) => failed.TrySetResult(e.EventType);
+            await port.Enable(new Receiver(0));
+
+            // A spinning read loop holds one thread for the whole second; idle, no thread comes near half.
+            var before = ThreadTimes();
+            await Task.Delay(1000);
+            Assert.All(ThreadTimes(), t => Assert.True(t.Value - before.GetValueOrDefault(t.Key) < TimeSpan.FromMilliseconds(500)));
+
+            _socat.Kill();
+            Assert.Equal(SerialError.ReadFail, await failed.Task.WaitAsync(Wait));
+        }
+
+        /// <summary>CPU time per thread; a thread that ends while being read counts as none.</summary>
+        private static Dictionary<int, TimeSpan> ThreadTimes() =>
+            Process.GetCurrentProcess().Threads.Cast<ProcessThread>().ToDictionary(t => t.Id, t =>
+            {
+                try { return t.TotalProcessorTime; } catch (InvalidOperationException) { return TimeSpan.Zero; }
+            });
 
         private sealed class Receiver : ISerialDataReceiver
         {
