@@ -41,8 +41,7 @@ namespace SELVEREN.Common.IO
 		}
 
 		/// <summary>
-		/// Mirrors the tree by text replacement of the source prefix, so path must appear in each
-		/// child path exactly as enumerated.
+		/// Mirrors the tree: each item goes to its path relative to path, under destination.
 		/// </summary>
 		public void CopyDirectory(string path, string destination, bool overwrite)
 		{
@@ -65,7 +64,7 @@ namespace SELVEREN.Common.IO
 			foreach (var subPath in subPaths)
 			{
 				// add the same directories to the destination
-				var destSubPath = subPath.Replace(path, destination);
+				var destSubPath = Path.Combine(destination, Path.GetRelativePath(path, subPath));
 				if (!Directory.Exists(destSubPath))
 				{
 					CreateDirectory(destSubPath);
@@ -75,7 +74,7 @@ namespace SELVEREN.Common.IO
 			var file = new FileEx();
 			foreach (var item in list)
 			{
-				var destFile = item.Replace(path, destination);
+				var destFile = Path.Combine(destination, Path.GetRelativePath(path, item));
 				// With overwrite false existing files are skipped instead of letting Copy throw.
 				if (overwrite || !file.Exists(destFile))
 				{

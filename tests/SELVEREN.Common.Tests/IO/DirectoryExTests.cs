@@ -34,6 +34,10 @@ namespace SELVEREN.Common.Tests.IO
             Assert.Single(DirectoryEx.Default.GetFiles(destination, false));
             Assert.Equal(2, DirectoryEx.Default.GetDirectories(destination, true).Length);
             Assert.Throws<FileNotFoundException>(() => DirectoryEx.Default.CopyDirectory(Path.Combine(_root, "missing"), destination));
+            // Items land at their path relative to the source, however the source is spelled.
+            var copy = Path.Combine(_root, "copy");
+            DirectoryEx.Default.CopyDirectory(source + Path.DirectorySeparatorChar, copy);
+            Assert.Equal("deep", File.ReadAllText(Path.Combine(copy, "a", "b", "deep.txt")));
 
             var moved = Path.Combine(_root, "moved");
             DirectoryEx.Default.Move(destination, moved);
