@@ -140,12 +140,11 @@ namespace SELVEREN.Common.IO
     }
 
     /// <summary>
-    /// Keeps the current extension; a file with no extension gets a trailing dot, e.g. "a" renamed
-    /// to "b" gives "b.".
+    /// Keeps the current extension, if any: "a.txt" renamed to "b" gives "b.txt", "a" gives "b".
     /// </summary>
     public static FilePath WithName(this FilePath filePath, string name)
     {
-      return filePath.Parent.CombineWithFilePath(name + "." + filePath.Extension.TrimStart('.'));
+      return filePath.Parent.CombineWithFilePath(name + filePath.Extension);
     }
 
     public static FilePath WithParent(this FilePath filePath, DirectoryPath directory)

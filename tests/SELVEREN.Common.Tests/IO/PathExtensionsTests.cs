@@ -60,6 +60,7 @@ namespace SELVEREN.Common.Tests.IO
             Assert.Equal("report.csv", file.WithExtension("csv").Name);
             Assert.Equal("report.csv", file.WithExtension(".csv").Name);
             Assert.Equal("summary.TXT", file.WithName("summary").Name);
+            Assert.Equal("summary", _root.CombineWithFilePath("noext").WithName("summary").Name);
             Assert.Equal(other.CombineWithFilePath("report.TXT"), file.WithParent(other));
 
             file.Touch();
