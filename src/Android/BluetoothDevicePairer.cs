@@ -111,8 +111,7 @@ namespace SELVEREN.Common.Android
                         return;
                     }
 
-                    // Other states are ignored, so a bond that falls back to None leaves both
-                    // waits pending until cancellation.
+                    // Falling back to None after Bonding means the bond was refused, which ends the wait.
                     switch (device.BondState)
                     {
                         case Bond.Bonding:
@@ -120,6 +119,9 @@ namespace SELVEREN.Common.Android
                             return;
                         case Bond.Bonded:
                             _pairedCompletion.TrySetResult(true);
+                            return;
+                        case Bond.None when _bondingStarted.Task.IsCompleted:
+                            _pairedCompletion.TrySetResult(false);
                             return;
                     }
                 }

@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using SELVEREN.Common.Android;
@@ -10,7 +11,7 @@ namespace SELVEREN.Common.Tests.Android
     public class BluetoothDevicePairerTests
     {
         [Fact]
-        public async Task PairsBondedAndReachableDevicesAndRefusesWithoutPermission()
+        public async Task PairsBondedAndReachableDevicesAndRefusesWithoutPermissionOrBond()
         {
             var bonded = DeviceInRange("30:00:00:00:00:01");
             Adapter.BondedDevices.Add(bonded);
@@ -21,16 +22,16 @@ namespace SELVEREN.Common.Tests.Android
             var device = DeviceInRange("30:00:00:00:00:02");
             Assert.False(await new BluetoothDevicePairer(new TestPermissions(BluetoothPermission.Denied), Logger).PairDevice(device, CancellationToken.None));
             Assert.True(await new BluetoothDevicePairer(new TestPermissions(BluetoothPermission.Allowed), Logger).PairDevice(device, CancellationToken.None));
+
+            // Out of range the bond goes Bonding, then back to None: refused, the pairing ends.
+            var away = Adapter.GetRemoteDevice("30:00:00:00:00:03");
+            Assert.False(await new BluetoothDevicePairer(new TestPermissions(BluetoothPermission.Allowed), Logger).PairDevice(away, CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(5)));
         }
 
         [Fact]
         public async Task WhenCancelledTheDevicesBondStateDecides()
         {
-            var pairer = new BluetoothDevicePairer(new TestPermissions(BluetoothPermission.Allowed, BluetoothPermission.Allowed), Logger);
-
-            // Out of range the bond falls back to None, so only cancellation ends the wait.
-            var away = Adapter.GetRemoteDevice("30:00:00:00:00:03");
-            Assert.False(await pairer.PairDevice(away, new CancellationTokenSource(100).Token));
+            var pairer = new BluetoothDevicePairer(new TestPermissions(BluetoothPermission.Allowed), Logger);
 
             // Cancelled before the bond's broadcasts are seen, yet the device is bonded.
             var near = DeviceInRange("30:00:00:00:00:04");
