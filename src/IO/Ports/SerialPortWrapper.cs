@@ -73,6 +73,7 @@ namespace SELVEREN.Common.IO.Ports
         // Cancels the read loop so it ends before Close below.
         _portReadCancellationSource?.Cancel();
         _portReadCancellationSource?.Dispose();
+        _portReadCancellationSource = null;
 
         if (_readtask != null)
         {
@@ -88,6 +89,7 @@ namespace SELVEREN.Common.IO.Ports
           }
         }
         Close();
+        RaisePortChanged(new SerialPortChangedEventArgs(this, SerialPortChangedEventType.PortOpenChanged, false));
       }
       finally
       {
@@ -107,6 +109,7 @@ namespace SELVEREN.Common.IO.Ports
         // Force on both lines for maximum power on the bus
         DtrEnable = true;
         RtsEnable = true;
+        RaisePortChanged(new SerialPortChangedEventArgs(this, SerialPortChangedEventType.PortOpenChanged, false));
 
         if (_useTraditionalEvents)
         {
@@ -269,9 +272,7 @@ namespace SELVEREN.Common.IO.Ports
       {
         try
         {
-          // The count requested is capped by BytesToRead; when nothing is buffered this asks for
-          // zero bytes.
-          var bytesRead = await BaseStream.ReadAsync(_buffer, 0, Math.Min(BytesToRead, _buffer.Length), cancellationToken).ConfigureAwait(false);
+          var bytesRead = await BaseStream.ReadAsync(_buffer, 0, _buffer.Length, cancellationToken).ConfigureAwait(false);
           if (bytesRead > 0)
           {
             dataReceiver.ReceiveData(_buffer.AsSpan().Slice(0, bytesRead));
