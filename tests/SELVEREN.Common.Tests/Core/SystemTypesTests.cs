@@ -74,6 +74,18 @@ namespace SELVEREN.Common.Tests.Core
         }
 
         [Fact]
+        public void TakeOnAnEmptyCompletedCollectionThrows()
+        {
+            using var collection = new BlockingCollection();
+            collection.Add(1);
+            collection.CompleteAdding();
+
+            Assert.Equal(1, collection.Take());
+            Assert.Throws<InvalidOperationException>(() => collection.Take());
+            Assert.Throws<InvalidOperationException>(() => collection.Take(CancellationToken.None));
+        }
+
+        [Fact]
         public void ConcurrentQueueIsFirstInFirstOut()
         {
             var queue = new ConcurrentQueue();

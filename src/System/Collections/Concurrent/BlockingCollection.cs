@@ -200,11 +200,11 @@ namespace System.Collections.Concurrent
       public T Take()
       {
          T item;
-         // Does not observe CompleteAdding, so on an empty completed collection this waits until
-         // disposal throws.
+         // No item can come after CompleteAdding, so an empty completed collection throws.
          while (!_collection.TryTake(out item))
          {
             ThrowIfDisposed();
+            ThrowIfCompleteAdding();
             Thread.Sleep(20);
          }
 
@@ -220,6 +220,7 @@ namespace System.Collections.Concurrent
          while (!cancellationToken.IsCancellationRequested && !_collection.TryTake(out item))
          {
             ThrowIfDisposed();
+            ThrowIfCompleteAdding();
             Thread.Sleep(20);
          }
 
