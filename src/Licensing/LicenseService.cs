@@ -50,10 +50,10 @@ namespace SELVEREN.Common.Licensing
 			// remove the device being replaced, if present
 			if (deactivateRegNum != null)
 			{
-				// Keeps only named devices whose registration number matches the license's own; a
-				// device without a name is dropped here.
+				// Keeps every named device except the one registered as deactivateRegNum; a device
+				// without a name is dropped here.
 				data.Devices = data.Devices?.Where(d => d.DeviceName != null)
-					.Where(d => d.RegistrationNumber == data.RegistrationNumber).ToList();
+					.Where(d => d.RegistrationNumber != deactivateRegNum).ToList();
 			}
 
 			// The whole license, devices included, is flattened into form fields by

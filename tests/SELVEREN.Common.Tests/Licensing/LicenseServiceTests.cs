@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading.Tasks;
 using SELVEREN.Common.Licensing;
 using SELVEREN.Common.Stubs.LicenseServer;
@@ -31,6 +32,18 @@ namespace SELVEREN.Common.Tests.Licensing
             Assert.Equal(("KEY-1", "ABCD1234EFGH5678"), (validated.SoftwareKey, validated.RegistrationNumber));
             Assert.Contains(LicenseErrors.SoftwareKeyInvalid, deactivated.Errors.Keys);
             Assert.Contains(LicenseErrors.SoftwareKeyRequired, registered.Errors.Keys);
+        }
+
+        [Fact]
+        public async Task ActivatePostsEveryDeviceButTheOneBeingReplaced()
+        {
+            using var server = new LocalHttpListener("{}");
+            var devices = new List<LicenseDevice> { new LicenseDevice { DeviceName = "bench", RegistrationNumber = "REG-TRY-0008" }, new LicenseDevice { DeviceName = "old", RegistrationNumber = "REG-OLD-0001" }, new LicenseDevice { DeviceName = "spare", RegistrationNumber = "REG-SPARE-0002" } };
+
+            await new LicenseService(server.Url, RecordingLogger.Create(out _)).Activate(new JsonLicense { SoftwareKey = "KEY-1", RegistrationNumber = "REG-TRY-0008", Devices = devices }, "REG-OLD-0001");
+
+            var posted = WebUtility.UrlDecode(Assert.Single(server.Bodies));
+            Assert.Contains("machines=[{\"name\":\"bench\",\"regnum\":\"REG-TRY-0008\"},{\"name\":\"spare\",\"regnum\":\"REG-SPARE-0002\"}]", posted);
         }
 
         [Fact]
