@@ -170,6 +170,7 @@ namespace SELVEREN.Common.Android
             private readonly Func<BluetoothDevice, Task> _onDiscovered;
             private readonly TaskCompletionSource<bool> _receivedFinishplCompletion = new();
             private readonly TaskCompletionSource<bool> _receivedStartCompletion = new();
+            private readonly CancellationTokenRegistration _cancellationRegistration;
 
             public BluetoothDiscoveryReceiver(BluetoothAdapter adapter, CancellationToken cancellationToken, ILogger logger, Func<BluetoothDevice, Task> onDiscovered)
             {
@@ -179,7 +180,7 @@ namespace SELVEREN.Common.Android
 
                 // On cancellation, the adapter's discovery is cancelled and the pending start and
                 // finish waits fail, which the outer method catches as OperationCanceledException.
-                cancellationToken.Register(() =>
+                _cancellationRegistration = cancellationToken.Register(() =>
                 {
                     SignalStop();
                     _receivedStartCompletion.TrySetCanceled();
@@ -254,6 +255,9 @@ namespace SELVEREN.Common.Android
                 catch (OperationCanceledException)
                 {
                 }
+
+                // The token may outlive the scan, so it lets go of this receiver once the scan ends.
+                _cancellationRegistration.Dispose();
             }
 
             private void SignalStop()
