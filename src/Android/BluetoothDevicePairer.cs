@@ -80,12 +80,13 @@ namespace SELVEREN.Common.Android
             private readonly BluetoothDevice _device;
             private readonly TaskCompletionSource<bool> _pairedCompletion = new();
             private readonly ILogger _logger;
+            private readonly CancellationTokenRegistration _cancellationRegistration;
 
             public BluetoothPairReceiver(BluetoothDevice device, CancellationToken cancellationToken, ILogger logger)
             {
                 _logger = logger ?? throw new ArgumentNullException(nameof(logger));
                 _device = device;
-                cancellationToken.Register(() =>
+                _cancellationRegistration = cancellationToken.Register(() =>
                 {
                     _bondingStarted.TrySetCanceled();
                     _pairedCompletion.TrySetCanceled();
@@ -129,6 +130,9 @@ namespace SELVEREN.Common.Android
 
             public async Task<bool> PairDevice(CancellationToken cancellationToken)
             {
+                // The token may outlive the pairing, so both registrations on it end with this call.
+                using var cancellationRegistration = _cancellationRegistration;
+
                 if (_device.BondState == Bond.Bonded)
                 {
                     return true;
@@ -142,7 +146,7 @@ namespace SELVEREN.Common.Android
 
                 // This registers the cancellation a second time, with the token attached.
                 // Whichever runs first wins, since TrySetCanceled ignores later calls.
-                cancellationToken.Register(() =>
+                using var pairingRegistration = cancellationToken.Register(() =>
                 {
                     _bondingStarted.TrySetCanceled(cancellationToken);
                     _pairedCompletion.TrySetCanceled(cancellationToken);
