@@ -43,12 +43,19 @@ namespace SELVEREN.Common.Updates
             var installerFile = Path.Combine(downloadDirectory, InstallExecutableName);
             try
             {
-                var installProcess = new Process
+                using var installProcess = new Process
                                     {
                                         StartInfo = new ProcessStartInfo(installerFile)
                                     };
                 installProcess.Start();
-                installProcess.WaitForInputIdle(30000);
+                try
+                {
+                    installProcess.WaitForInputIdle(30000);
+                }
+                catch (InvalidOperationException)
+                {
+                    // An installer without a message loop has no idle state to wait for; it is running all the same.
+                }
                 return true;
             }
             catch (Exception)
