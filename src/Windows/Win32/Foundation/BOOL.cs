@@ -17,7 +17,7 @@ namespace Windows.Win32.Foundation
             this.value = value;
         }
         internal int Value => value;
-        public static implicit operator bool(BOOL value) => (sbyte)value.value != 0;
+        public static implicit operator bool(BOOL value) => value.value != 0;
         public static implicit operator BOOL(bool value) => new BOOL(value);
         public static explicit operator BOOL(int value) => new BOOL(value);
     }
