@@ -193,6 +193,14 @@ namespace SELVEREN.Common.Windows.Bluetooth
 
         private void Start()
         {
+            // The previous scan's Stop may leave the watcher Stopping for a while, still raising
+            // queued events, and DeviceWatcher.Start throws in that state, so this waits until it
+            // has stopped.
+            while (_watcher.Status == DeviceWatcherStatus.Stopping)
+            {
+                Thread.Sleep(20);
+            }
+
             // Each scan starts empty, so DiscoveredDevices holds only devices found in the current
             // scan.
             _devices.Clear();
