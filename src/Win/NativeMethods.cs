@@ -62,12 +62,11 @@ internal struct BlendFunction
 internal static class NativeMethods
 {
     /// <summary>
-    /// Declared return is long while the native function returns a 32-bit BOOL, so only nonzero
-    /// versus zero is meaningful. The size arguments are character counts and must not exceed the
-    /// StringBuilder capacity.
+    /// Returns the native 32-bit BOOL: nonzero on success, zero on failure. The size arguments are
+    /// character counts and must not exceed the StringBuilder capacity.
     /// </summary>
     [DllImport("kernel32.dll", EntryPoint = "GetVolumeInformation", SetLastError = false)]
-    internal static extern long GetVolumeInformation(
+    internal static extern int GetVolumeInformation(
         string pathName,
         StringBuilder volumeNameBuffer,
         uint volumeNameSize,
