@@ -569,10 +569,10 @@ namespace SELVEREN.Common.Windows.IO
 
                     if (isTimeout)
                     {
-                        // With no event, data or stop signal within ReadTimeoutMilliseconds (10000
-                        // ms), the worker throws. The catch below then closes the port and reports
-                        // ReadFail.
-                        throw new TimeoutException("The serial port timed out waiting for an event");
+                        // No event, data or stop signal within ReadTimeoutMilliseconds (10000 ms)
+                        // only means the line is idle: the pending operations stay armed and the
+                        // wait starts again.
+                        continue;
                     }
 
                     if (wait == uint.MaxValue)
