@@ -488,114 +488,119 @@ namespace SELVEREN.Common.Windows.IO
             bool readInProgress = false;
             try
             {
-                while (!token.IsCancellationRequested)
+                try
                 {
-                    // The non-short-circuit '&' still works here, because both operands are bool.
-                    if (!token.IsCancellationRequested & mask && !waitCommEventInProgress)
+                    while (!token.IsCancellationRequested)
                     {
-                        // A pending result is what a started overlapped call normally returns, and
-                        // CheckError lets it through. Any other failure throws and ends the
-                        // worker.
-                        CheckError(PInvoke.WaitCommEvent(this._handle, ref comEvents, &o));
-                        waitCommEventInProgress = true;
-                    }
-
-                    if (!token.IsCancellationRequested && !readInProgress)
-                    {
-
-                        CheckError(PInvoke.ReadFile(this._handle, pinnedMemory.Pointer, 4096, null, &r));
-                        readInProgress = true;
-                    }
-
-                    // wait for the event object to be set, or timeout.
-                    // WAIT_EVENT:258 = Timeout
-                    // WAIT_OBJECT_0:0
-                    // WAIT_FAILED: FFFFFFFF
-                    var wait = PInvoke.WaitForMultipleObjectsEx(handles.AsSpan(), false, ReadTimeoutMilliseconds, true);
-                    // With the mask set, index 0 is the comm event, 1 the read and 2 the stop
-                    // event. Without it, 0 is the read and 1 the stop event. 258 is a timeout and
-                    // uint.MaxValue is a failed wait.
-                    var isOverlapEvent = mask && wait == 0;
-                    var isReadEvent = mask && wait == 1 || !mask && wait == 0;
-                    var isStop = mask && wait == 2 || (!mask && wait == 1);
-                    var isTimeout = wait == 258;
-
-                    if (isOverlapEvent)
-                    {
-                        CheckError(PInvoke.GetOverlappedResult(this._handle, in o, out var events, false));
-                        var stat = default(COMSTAT);
-                        var errors = default(CLEAR_COMM_ERROR_FLAGS);
-                        CheckError(PInvoke.ClearCommError(this._handle, &errors, &stat));
-                        // This passes comEvents, which WaitCommEvent fills through the pointer to
-                        // its local, and not the 'events' value from GetOverlappedResult.
-                        this.HandleSerialEvents(comEvents, ref stat);
-                        if (errors != 0)
+                        // The non-short-circuit '&' still works here, because both operands are bool.
+                        if (!token.IsCancellationRequested & mask && !waitCommEventInProgress)
                         {
-                            this.HandleSerialErrors(errors);
+                            // A pending result is what a started overlapped call normally returns, and
+                            // CheckError lets it through. Any other failure throws and ends the
+                            // worker.
+                            CheckError(PInvoke.WaitCommEvent(this._handle, ref comEvents, &o));
+                            waitCommEventInProgress = true;
                         }
 
-                        // Clearing the flag lets the next pass re-arm WaitCommEvent. Without that,
-                        // no further line events would be seen.
-                        waitCommEventInProgress = false;
-                        continue;
-                    }
-
-                    if (isReadEvent)
-                    {
-                        // The call waits until the read completes, since the read event was
-                        // already signalled.
-                        var getOverlappedResult = PInvoke.GetOverlappedResult(this._handle, in r, out var dataRead, true);
-                        CheckError(getOverlappedResult);
-                        readInProgress = false;
-
-                        // A zero-byte completion is not an error. The short sleep keeps the loop
-                        // from spinning when reads finish at once with no data.
-                        if (getOverlappedResult.Value == 997 || dataRead <= 0)
+                        if (!token.IsCancellationRequested && !readInProgress)
                         {
-                            // nothing to do here - just loop again or check for stop. - note: stop check is handled at end of while loop.
-                            System.Threading.Thread.Sleep(20);
+
+                            CheckError(PInvoke.ReadFile(this._handle, pinnedMemory.Pointer, 4096, null, &r));
+                            readInProgress = true;
+                        }
+
+                        // wait for the event object to be set, or timeout.
+                        // WAIT_EVENT:258 = Timeout
+                        // WAIT_OBJECT_0:0
+                        // WAIT_FAILED: FFFFFFFF
+                        var wait = PInvoke.WaitForMultipleObjectsEx(handles.AsSpan(), false, ReadTimeoutMilliseconds, true);
+                        // With the mask set, index 0 is the comm event, 1 the read and 2 the stop
+                        // event. Without it, 0 is the read and 1 the stop event. 258 is a timeout and
+                        // uint.MaxValue is a failed wait.
+                        var isOverlapEvent = mask && wait == 0;
+                        var isReadEvent = mask && wait == 1 || !mask && wait == 0;
+                        var isStop = mask && wait == 2 || (!mask && wait == 1);
+                        var isTimeout = wait == 258;
+
+                        if (isOverlapEvent)
+                        {
+                            CheckError(PInvoke.GetOverlappedResult(this._handle, in o, out var events, false));
+                            var stat = default(COMSTAT);
+                            var errors = default(CLEAR_COMM_ERROR_FLAGS);
+                            CheckError(PInvoke.ClearCommError(this._handle, &errors, &stat));
+                            // This passes comEvents, which WaitCommEvent fills through the pointer to
+                            // its local, and not the 'events' value from GetOverlappedResult.
+                            this.HandleSerialEvents(comEvents, ref stat);
+                            if (errors != 0)
+                            {
+                                this.HandleSerialErrors(errors);
+                            }
+
+                            // Clearing the flag lets the next pass re-arm WaitCommEvent. Without that,
+                            // no further line events would be seen.
+                            waitCommEventInProgress = false;
                             continue;
                         }
 
-                        // since we can control the read buffer, we can read the data into a Span<byte>
-                        this._dataReceiver?.ReceiveData(readBuffer.Memory.Span.Slice(0, (int)dataRead));
-                        continue;
-                    }
+                        if (isReadEvent)
+                        {
+                            // The call waits until the read completes, since the read event was
+                            // already signalled.
+                            var getOverlappedResult = PInvoke.GetOverlappedResult(this._handle, in r, out var dataRead, true);
+                            CheckError(getOverlappedResult);
+                            readInProgress = false;
 
-                    if (isStop)
-                    {
-                        break;
-                    }
+                            // A zero-byte completion is not an error. The short sleep keeps the loop
+                            // from spinning when reads finish at once with no data.
+                            if (getOverlappedResult.Value == 997 || dataRead <= 0)
+                            {
+                                // nothing to do here - just loop again or check for stop. - note: stop check is handled at end of while loop.
+                                System.Threading.Thread.Sleep(20);
+                                continue;
+                            }
 
-                    if (isTimeout)
-                    {
-                        // No event, data or stop signal within ReadTimeoutMilliseconds (10000 ms)
-                        // only means the line is idle: the pending operations stay armed and the
-                        // wait starts again.
-                        continue;
-                    }
+                            // since we can control the read buffer, we can read the data into a Span<byte>
+                            this._dataReceiver?.ReceiveData(readBuffer.Memory.Span.Slice(0, (int)dataRead));
+                            continue;
+                        }
 
-                    if (wait == uint.MaxValue)
-                    {
-                        this.ErrorReceived?.Invoke(this, new SerialPortErrorReceivedEventArgs(SerialError.ReadFail));
-                        break;
+                        if (isStop)
+                        {
+                            break;
+                        }
+
+                        if (isTimeout)
+                        {
+                            // No event, data or stop signal within ReadTimeoutMilliseconds (10000 ms)
+                            // only means the line is idle: the pending operations stay armed and the
+                            // wait starts again.
+                            continue;
+                        }
+
+                        if (wait == uint.MaxValue)
+                        {
+                            this.ErrorReceived?.Invoke(this, new SerialPortErrorReceivedEventArgs(SerialError.ReadFail));
+                            break;
+                        }
                     }
                 }
-
-                // Pending operations are cancelled before the pinned buffer and the overlapped
-                // structures go out of scope.
-                if (token.IsCancellationRequested)
+                finally
                 {
+                    // Pending operations are cancelled, on every way out of the loop, and each is
+                    // waited for until it has ended, before the pinned buffer and the overlapped
+                    // structures go out of scope and before the catch below closes the handle.
                     if (waitCommEventInProgress)
                     {
                         // cancel the wait comm event
                         PInvoke.CancelIoEx(this._handle, o);
+                        PInvoke.GetOverlappedResult(this._handle, in o, out _, true);
                     }
 
                     if (readInProgress)
                     {
                         // cancel the read event
                         PInvoke.CancelIoEx(this._handle, r);
+                        PInvoke.GetOverlappedResult(this._handle, in r, out _, true);
                     }
                 }
             }
