@@ -638,9 +638,10 @@ namespace SELVEREN.Common.Windows.IO
 
         private unsafe void WriteToPort(byte[] data)
         {
-            // WriteFile gets no event handle, so GetOverlappedResult waits on the file handle
-            // itself. That is why the reader and writer have separate structures.
-            var overlapped = default(OVERLAPPED);
+            // The write has an event of its own, so GetOverlappedResult waits for this write and
+            // not on the file handle, which the worker's read completing would also signal.
+            using var writeEvent = PInvoke.CreateEvent(null, true, false, null);
+            var overlapped = new OVERLAPPED { hEvent = new HANDLE(writeEvent.DangerousGetHandle()) };
             fixed (byte* buffer = data)
             {
                 uint offset = 0;
