@@ -150,7 +150,8 @@ namespace SELVEREN.Common.Windows.IO
                     this._workerThread.Start();
 
                     // This is set only after every step has succeeded. On failure, IsOpen stays
-                    // false and the DisableCore call in the catch returns at once.
+                    // false, the DisableCore call in the catch returns at once and the catch closes
+                    // the handle itself.
                     this.IsOpen = true;
                     this.PortChanged?.Invoke(this, new SerialPortChangedEventArgs(this, SerialPortChangedEventType.PortOpenChanged, false));
                 }
@@ -161,6 +162,9 @@ namespace SELVEREN.Common.Windows.IO
                     try
                     {
                         await this.DisableCore().ConfigureAwait(false);
+                        // The port is exclusive, so a handle opened before the failing step must not
+                        // stay open.
+                        this.ReleaseHandle();
                     }
                     catch
                     {
