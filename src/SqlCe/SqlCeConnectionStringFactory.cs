@@ -72,12 +72,12 @@ namespace SELVEREN.Common.SqlCe
                 
                 if (sqlCeConnectionStringPropertyAttribute != null)
                 {
-                    // Read the value before comparing, because a property left null, such as
-                    // Password assigned null, would throw on the Equals call that follows.
+                    // A property left null, such as Password assigned null, is left out like a
+                    // default one.
                     var value = pi.GetValue(source, null);
                     // Comparison is by boxed Equals, so a default of 640 matches only an int 640,
                     // and "" matches only the empty string.
-                    if(!value.Equals(sqlCeConnectionStringPropertyAttribute.DefaultPropertyValue))
+                    if(value != null && !value.Equals(sqlCeConnectionStringPropertyAttribute.DefaultPropertyValue))
                     {
                         var paramValue = value.ToString();
                         // Enum names differ from the engine's keywords, so both enum types are
@@ -90,11 +90,11 @@ namespace SELVEREN.Common.SqlCe
                         {
                             paramValue = GetStringForSqlCeFileMode((SqlCeFileMode)value);
                         }
-                        // Invariant culture keeps numbers free of locale separators. A value
-                        // containing a double quote is not escaped.
+                        // Invariant culture keeps numbers free of locale separators. A double
+                        // quote inside the value is doubled, as connection strings escape it.
                         sb.AppendFormat(CultureInfo.InvariantCulture, "{0} = \"{1}\";",
                             sqlCeConnectionStringPropertyAttribute.PropertyName,
-                            paramValue);
+                            paramValue.Replace("\"", "\"\""));
                     }
                 }
             }

@@ -68,9 +68,8 @@ namespace SELVEREN.Common.Data.SqlCe
                 {
                     var propertyValue = property.GetValue(source, null);
 
-                    // A null property value throws NullReferenceException here, because Equals is
-                    // called on the value itself.
-                    if (!propertyValue.Equals(attribute.DefaultPropertyValue))
+                    // A null property value is left out, like a default one.
+                    if (propertyValue != null && !propertyValue.Equals(attribute.DefaultPropertyValue))
                     {
                         // Plain ToString is used here, while the format step below uses the
                         // invariant culture.
@@ -88,7 +87,9 @@ namespace SELVEREN.Common.Data.SqlCe
                             stringValue = GetStringForSqlCeFileMode((SqlCeFileMode)propertyValue);
                         }
 
-                        sb.AppendFormat(CultureInfo.InvariantCulture, "{0} = \"{1}\";", attribute.PropertyName, stringValue);
+                        // A double quote inside the quoted value is doubled, as connection strings
+                        // escape it.
+                        sb.AppendFormat(CultureInfo.InvariantCulture, "{0} = \"{1}\";", attribute.PropertyName, stringValue.Replace("\"", "\"\""));
                     }
                 }
             }

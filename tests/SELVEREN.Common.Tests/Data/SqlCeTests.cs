@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Data.SQLite;
 using System.Reflection;
 using SELVEREN.Common.Data.SqlCe;
@@ -39,6 +40,22 @@ namespace SELVEREN.Common.Tests.Data
             Assert.Equal("Data Source = \"b.sdf\";Mode = \"Read Only\";", Old.SqlCeConnectionStringFactory.GetSqlCeConnectionString(new Old.SqlCeConnectionParameters("b.sdf", Old.SqlCeFileMode.ReadOnly)));
             var oldCreation = Old.SqlCeConnectionStringFactory.GetSqlCeCreationString(new Old.SqlCeCreationParameters("c.sdf") { EncryptionMode = Old.SqlCeEncryptionMode.EngineDefault, CaseSensitive = true });
             Assert.Equal("Encryption Mode = \"Engine Default\";Case Sensitive = \"True\";Data Source = \"c.sdf\";Mode = \"Exclusive\";", oldCreation);
+        }
+
+        [Fact]
+        public void ConnectionStringsLeaveOutNullValuesAndReadBackQuotedValues()
+        {
+            var builder = new DbConnectionStringBuilder
+            {
+                ConnectionString = SqlCeConnectionStringFactory.GetSqlCeConnectionString(new SqlCeConnectionParameters
+                    { DataSource = "a;b.sdf", Password = "pa\"ss;word", TempPath = null })
+            };
+            Assert.Equal("pa\"ss;word", builder["Password"]);
+            Assert.Equal("a;b.sdf", builder["Data Source"]);
+            Assert.Equal(2, builder.Count);
+
+            Assert.Equal("Data Source = \"b\"\".sdf\";", Old.SqlCeConnectionStringFactory.GetSqlCeConnectionString(
+                new Old.SqlCeConnectionParameters("b\".sdf", Old.SqlCeFileMode.ReadWrite) { Password = null }));
         }
 
         [Fact]
