@@ -323,9 +323,8 @@ namespace SELVEREN.Common.Data.SqlCe
             if (_resultSet != null)
                 found = _resultSet.TryGetOrdinal(fieldName, out ordinal);
 
-            // A name that is not found returns false and sets nothing. A field at ordinal 0 is
-            // also reported as not set.
-            if (!found || ordinal == 0)
+            // A name that is not found returns false and sets nothing.
+            if (!found)
                 return false;
 
             if (_updatableRecord != null)
@@ -348,7 +347,7 @@ namespace SELVEREN.Common.Data.SqlCe
             if (_resultSet != null)
                 found = _resultSet.TryGetOrdinal(fieldName, out ordinal);
 
-            if (!found || ordinal == 0)
+            if (!found)
                 return false;
 
             if (_updatableRecord != null)
@@ -371,7 +370,7 @@ namespace SELVEREN.Common.Data.SqlCe
             if (_resultSet != null)
                 found = _resultSet.TryGetOrdinal(fieldName, out ordinal);
 
-            if (!found || ordinal == 0)
+            if (!found)
                 return false;
 
             // Unlike SetString, this passes the string straight through, so null or empty is not
