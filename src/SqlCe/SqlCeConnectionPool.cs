@@ -78,6 +78,8 @@ namespace SELVEREN.Common.SqlCe
                                 DatabaseException dbException = _errorHandler.GetDatabaseException(e);
                                 if (dbException is DatabaseFileSharingException)
                                     OpenExclusiveConnection(pooledConnection);
+                                else
+                                    throw dbException;
                             }
                         }
                     }
@@ -91,8 +93,24 @@ namespace SELVEREN.Common.SqlCe
                         catch (SqlCeException e)
                         {
                             DatabaseException dbException = _errorHandler.GetDatabaseException(e);
+                            // A connection that does not open is disposed, not stored.
                             if (dbException is DatabaseFileSharingException)
-                                OpenExclusiveConnection(newConnection);
+                            {
+                                try
+                                {
+                                    OpenExclusiveConnection(newConnection);
+                                }
+                                catch
+                                {
+                                    newConnection.Dispose();
+                                    throw;
+                                }
+                            }
+                            else
+                            {
+                                newConnection.Dispose();
+                                throw dbException;
+                            }
                         }
 
                         // The new connection is stored only after the open attempt, so a sharing
