@@ -86,8 +86,8 @@ namespace SELVEREN.Common.Data.SqlCe
                         return connection;
                     }
 
-                    // A connection whose Open fails with a non-sharing error is not stored, so the
-                    // next call tries a new one.
+                    // A connection that does not open is disposed and not stored, so the next call
+                    // tries a new one.
                     var newConnection = new SqlCeConnection(ConnectionString);
 
                     try
@@ -100,10 +100,19 @@ namespace SELVEREN.Common.Data.SqlCe
 
                         if (exception is DatabaseFileSharingException)
                         {
-                            OpenExclusiveConnection(newConnection);
+                            try
+                            {
+                                OpenExclusiveConnection(newConnection);
+                            }
+                            catch
+                            {
+                                newConnection.Dispose();
+                                throw;
+                            }
                         }
                         else
                         {
+                            newConnection.Dispose();
                             throw exception;
                         }
                     }
