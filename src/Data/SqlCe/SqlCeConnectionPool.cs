@@ -126,13 +126,14 @@ namespace SELVEREN.Common.Data.SqlCe
 
         /// <summary>
         /// Closes every open pooled connection, including other threads' ones, before retrying;
-        /// those threads reopen on their next Connection access.
+        /// those threads reopen on their next Connection access. A connection whose thread holds
+        /// a transaction stays open, as closing it would roll the transaction back.
         /// </summary>
         private void OpenExclusiveConnection(SqlCeConnection connection)
         {
             foreach (var conn in _connections)
             {
-                if (conn.Value.State == ConnectionState.Open)
+                if (conn.Value.State == ConnectionState.Open && !_transactions.ContainsKey(conn.Key))
                 {
                     conn.Value.Close();
                 }
