@@ -46,11 +46,10 @@ namespace SELVEREN.Common.Data.SQLite
                     if (_connections.ContainsKey(id))
                     {
                         connection = _connections[id];
-                        // A closed connection for this thread is reopened. The Trace handler is
-                        // added again on each reopen.
+                        // A closed connection for this thread is reopened. The Trace handler added
+                        // when it was created stays subscribed.
                         if (connection.State != System.Data.ConnectionState.Open)
                         {
-                            connection.Trace += SqlTrace;
                             connection.Open();
                             LoadExtensions(connection);
                         }
