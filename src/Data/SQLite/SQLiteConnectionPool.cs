@@ -58,10 +58,18 @@ namespace SELVEREN.Common.Data.SQLite
                     {
                         connection = new SQLiteConnection(ConnectionString);
                         connection.Trace += SqlTrace;
-                        connection.Open();
-                        LoadExtensions(connection);
+                        try
+                        {
+                            connection.Open();
+                            LoadExtensions(connection);
+                        }
+                        catch
+                        {
+                            connection.Dispose();
+                            throw;
+                        }
                         // An entry is added only after Open succeeds, so a failing open leaves no
-                        // broken entry.
+                        // broken entry; the connection is disposed instead.
                         _connections.Add(id, connection);
                     }
                     return connection;
