@@ -46,11 +46,10 @@ namespace SELVEREN.Common.Data.SQLite
                     if (_connections.ContainsKey(id))
                     {
                         connection = _connections[id];
-                        // A closed connection for this thread is reopened. The Trace handler is
-                        // added again on each reopen.
+                        // A closed connection for this thread is reopened. The Trace handler added
+                        // when it was created stays subscribed.
                         if (connection.State != System.Data.ConnectionState.Open)
                         {
-                            connection.Trace += SqlTrace;
                             connection.Open();
                             LoadExtensions(connection);
                         }
@@ -59,10 +58,18 @@ namespace SELVEREN.Common.Data.SQLite
                     {
                         connection = new SQLiteConnection(ConnectionString);
                         connection.Trace += SqlTrace;
-                        connection.Open();
-                        LoadExtensions(connection);
+                        try
+                        {
+                            connection.Open();
+                            LoadExtensions(connection);
+                        }
+                        catch
+                        {
+                            connection.Dispose();
+                            throw;
+                        }
                         // An entry is added only after Open succeeds, so a failing open leaves no
-                        // broken entry.
+                        // broken entry; the connection is disposed instead.
                         _connections.Add(id, connection);
                     }
                     return connection;

@@ -86,8 +86,8 @@ namespace SELVEREN.Common.Data.SqlCe
                         return connection;
                     }
 
-                    // A connection whose Open fails with a non-sharing error is not stored, so the
-                    // next call tries a new one.
+                    // A connection that does not open is disposed and not stored, so the next call
+                    // tries a new one.
                     var newConnection = new SqlCeConnection(ConnectionString);
 
                     try
@@ -100,10 +100,19 @@ namespace SELVEREN.Common.Data.SqlCe
 
                         if (exception is DatabaseFileSharingException)
                         {
-                            OpenExclusiveConnection(newConnection);
+                            try
+                            {
+                                OpenExclusiveConnection(newConnection);
+                            }
+                            catch
+                            {
+                                newConnection.Dispose();
+                                throw;
+                            }
                         }
                         else
                         {
+                            newConnection.Dispose();
                             throw exception;
                         }
                     }
@@ -117,13 +126,14 @@ namespace SELVEREN.Common.Data.SqlCe
 
         /// <summary>
         /// Closes every open pooled connection, including other threads' ones, before retrying;
-        /// those threads reopen on their next Connection access.
+        /// those threads reopen on their next Connection access. A connection whose thread holds
+        /// a transaction stays open, as closing it would roll the transaction back.
         /// </summary>
         private void OpenExclusiveConnection(SqlCeConnection connection)
         {
             foreach (var conn in _connections)
             {
-                if (conn.Value.State == ConnectionState.Open)
+                if (conn.Value.State == ConnectionState.Open && !_transactions.ContainsKey(conn.Key))
                 {
                     conn.Value.Close();
                 }
