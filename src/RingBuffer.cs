@@ -48,6 +48,13 @@ namespace SELVEREN.Common
                         break;
                     case OverflowBehavior.Overwrite:
                         {
+                            // An array longer than the buffer keeps only its last Capacity items.
+                            if (dataLength > Capacity)
+                            {
+                                data = data[(dataLength - Capacity)..];
+                                dataLength = Capacity;
+                            }
+
                             // Overwrite drops the oldest items to make room. Example: capacity 8,
                             // Count 6, adding 5 advances _tail by 3.
                             int bytesToRemove = dataLength + Count - Capacity;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using SELVEREN.Common;
 using Xunit;
 
@@ -22,15 +23,17 @@ namespace SELVEREN.Common.Tests.Core
         }
 
         [Theory]
-        [InlineData(RingBuffer<int>.OverflowBehavior.Discard, 1, new[] { 1, 2, 3, 4 })]
-        [InlineData(RingBuffer<int>.OverflowBehavior.Overwrite, 3, new[] { 3, 4, 5, 6 })]
-        public void OverflowDiscardsOrOverwrites(RingBuffer<int>.OverflowBehavior behavior, int written, int[] kept)
+        [InlineData(RingBuffer<int>.OverflowBehavior.Discard, 6, 1, new[] { 1, 2, 3, 4 })]
+        [InlineData(RingBuffer<int>.OverflowBehavior.Overwrite, 6, 3, new[] { 3, 4, 5, 6 })]
+        [InlineData(RingBuffer<int>.OverflowBehavior.Overwrite, 9, 4, new[] { 6, 7, 8, 9 })]
+        public void OverflowDiscardsOrOverwrites(RingBuffer<int>.OverflowBehavior behavior, int last, int written, int[] kept)
         {
             var buffer = new RingBuffer<int>(4, behavior);
             buffer.Add(new[] { 1, 2, 3 });
 
-            Assert.Equal(written, buffer.Add(new[] { 4, 5, 6 }));
+            Assert.Equal(written, buffer.Add(Enumerable.Range(4, last - 3).ToArray()));
             Assert.Equal(kept, buffer.Remove(4));
+            Assert.Equal(0, buffer.Count);
         }
 
         [Fact]
