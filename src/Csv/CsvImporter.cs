@@ -311,10 +311,14 @@ namespace SELVEREN.Common.Csv
                 _fieldCloser = string.Format(FIELD_CLOSER_FORMAT, ListSeperator);
             }
 
-            // True when the line holds a quote followed by the separator, and any separator
-            // followed by a quote comes after it. With ",": b",c gives true and x,"y",z gives
-            // false. The closing quote must be followed by the separator on this line.
+            // True when the line holds a quote followed by the separator, or ends with a quote,
+            // and any separator followed by a quote comes after it. With ",": b",c and b" give
+            // true and x,"y",z gives false.
             int index = row.IndexOf(_fieldCloser);
+            if (index == -1 && row.EndsWith(DOUBLE_QUOTE))
+            {
+                index = row.Length - 1;
+            }
 
             if (index == -1)
             {

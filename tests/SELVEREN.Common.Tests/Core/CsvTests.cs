@@ -74,6 +74,7 @@ namespace SELVEREN.Common.Tests.Core
             var payload = new CsvPayload(new[] { "Name; full", "Say \"x\"", "Size" });
             payload.AddData(new[] { "North, upper", "two" + NL + "lines", "3" });
             payload.AddData(new[] { "say \"hi\"", "", " 4 " });
+            payload.AddData(new[] { "South", "1", "last" + NL + "field" });
             var (text, _) = Export(payload, true);
 
             var extraction = Import(text);
