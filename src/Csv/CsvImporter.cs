@@ -257,6 +257,16 @@ namespace SELVEREN.Common.Csv
 
             streamReader.BaseStream.Seek(0, SeekOrigin.Begin);
 
+            // The reader skips a byte order mark only on its first read, so a mark at the start
+            // is stepped over here, and the reader drops its buffer to read from this position.
+            byte[] preamble = streamReader.CurrentEncoding.GetPreamble();
+            var start = new byte[preamble.Length];
+            if (streamReader.BaseStream.Read(start, 0, start.Length) != start.Length || !start.SequenceEqual(preamble))
+            {
+                streamReader.BaseStream.Seek(0, SeekOrigin.Begin);
+            }
+            streamReader.DiscardBufferedData();
+
             return totalRows;
         }
 

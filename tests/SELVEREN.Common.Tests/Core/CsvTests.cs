@@ -77,7 +77,8 @@ namespace SELVEREN.Common.Tests.Core
             payload.AddData(new[] { "South", "1", "last" + NL + "field" });
             var (text, _) = Export(payload, true);
 
-            var extraction = Import(text);
+            // Read as a file saved with a byte order mark.
+            var extraction = Import("\uFEFF" + text);
 
             Assert.Equal(payload.Header, extraction.CsvPayload.Header);
             Assert.Equal(payload.Data, extraction.CsvPayload.Data);
