@@ -302,7 +302,7 @@ namespace SELVEREN.Common.Csv
             // character or begins or end with a space
             if (!special)
             {
-                special = cleanField.Contains(seperator) || cleanField.Contains(Environment.NewLine) ||
+                special = cleanField.Contains(seperator) || cleanField.IndexOfAny(new[] { '\r', '\n' }) != -1 ||
                           cleanField[0] == ' ' || cleanField[cleanField.Length - 1] == ' ';
             }
 

@@ -19,6 +19,7 @@ namespace SELVEREN.Common.Tests.Core
         [InlineData("a,b", ";", "a,b")]
         [InlineData("say \"hi\"", ",", "\"say \"\"hi\"\"\"")]
         [InlineData("two\r\nlines", ",", "\"two\r\nlines\"")]
+        [InlineData("lone\rreturn", ",", "\"lone\rreturn\"")]
         [InlineData(" lead", ",", "\" lead\"")]
         [InlineData("trail ", ",", "\"trail \"")]
         [InlineData("", ",", "\"\"")]
