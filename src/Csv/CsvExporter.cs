@@ -162,14 +162,15 @@ namespace SELVEREN.Common.Csv
             finally
             {
                 // This runs even when a write throws, so a later Cancel returns false at once
-                // instead of waiting for a signal.
+                // instead of waiting for a signal. A Cancel that already cleared _exporting waits
+                // on the event and disposes it itself.
                 lock (this)
                 {
-                    _exporting = false;
-                    if (_cancelEvent != null)
+                    if (_exporting && _cancelEvent != null)
                     {
                         _cancelEvent.Dispose();
                     }
+                    _exporting = false;
                 }
             }
         }
@@ -181,14 +182,27 @@ namespace SELVEREN.Common.Csv
         /// </summary>
         public bool Cancel(int timeout = 5000)
         {
-            if (_exporting)
+            // The flag and the event are taken under the lock, so only one Cancel waits on an
+            // export's event, and the export's end leaves that event to it.
+            ManualResetEvent cancelEvent = null;
+            lock (this)
             {
-                _exporting = false;
-                bool cancelled = _cancelEvent.WaitOne(timeout);
+                if (_exporting)
+                {
+                    _exporting = false;
+                    cancelEvent = _cancelEvent;
+                }
+            }
+            if (cancelEvent != null)
+            {
+                bool cancelled = cancelEvent.WaitOne(timeout);
                 lock (this)
                 {
-                    _cancelEvent.Dispose();
-                    _cancelEvent = null;
+                    cancelEvent.Dispose();
+                    if (_cancelEvent == cancelEvent)
+                    {
+                        _cancelEvent = null;
+                    }
                 }
                 return cancelled;
             }
