@@ -50,7 +50,7 @@ namespace SELVEREN.Common.DataCollections
             }
 
             // Only a is compared, so the result is the item's own CompareTo order.
-            return ((IKeyComparable)a).CompareTo(b);
+            return ((IComparable)a).CompareTo(b);
         }
 
         #endregion

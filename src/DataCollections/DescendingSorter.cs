@@ -49,7 +49,7 @@ namespace SELVEREN.Common.DataCollections
 
             // Swapping the operands reverses the order without negating the result, so an
             // int.MinValue from CompareTo cannot overflow.
-            return ((IKeyComparable)b).CompareTo(a);
+            return ((IComparable)b).CompareTo(a);
         }
 
         #endregion

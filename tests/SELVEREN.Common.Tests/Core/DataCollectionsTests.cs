@@ -19,6 +19,13 @@ namespace SELVEREN.Common.Tests.Core
             Assert.Equal(new[] { "West", "North", "East" }, items.Select(i => i.Name));
 
             Assert.Throws<ArgumentException>(() => new AscendingSorter("Name").Compare(new object(), items[0]));
+
+            // Plain comparable items sort by their own order.
+            var numbers = new object[] { 3, 1, 2 };
+            Array.Sort(numbers, new AscendingSorter("Size"));
+            Assert.Equal(new object[] { 1, 2, 3 }, numbers);
+            Array.Sort(numbers, new DescendingSorter("Size"));
+            Assert.Equal(new object[] { 3, 2, 1 }, numbers);
         }
 
         private class Field : IKeyComparable
