@@ -101,9 +101,11 @@ namespace SELVEREN.Common.Logging
             _logger.Error(message, exception);
             if (_errorVariables == null)
             {
-                _errorVariables = new List<KeyValuePair<string, string>>();
-                _errorVariables.AddRange(_airbrakeVariables);
-                _errorVariables.Add(new KeyValuePair<string, string>("Level", "Error"));
+                // Filled before it is shared, so no other thread sends it half-filled.
+                var variables = new List<KeyValuePair<string, string>>();
+                variables.AddRange(_airbrakeVariables);
+                variables.Add(new KeyValuePair<string, string>("Level", "Error"));
+                _errorVariables = variables;
             }
             _airbrake.Send(exception, _errorVariables);
         }
@@ -128,9 +130,11 @@ namespace SELVEREN.Common.Logging
             _logger.Fatal(message, exception);
             if (_fatalVariables == null)
             {
-                _fatalVariables = new List<KeyValuePair<string, string>>();
-                _fatalVariables.AddRange(_airbrakeVariables);
-                _fatalVariables.Add(new KeyValuePair<string, string>("Level", "Fatal"));
+                // Filled before it is shared, so no other thread sends it half-filled.
+                var variables = new List<KeyValuePair<string, string>>();
+                variables.AddRange(_airbrakeVariables);
+                variables.Add(new KeyValuePair<string, string>("Level", "Fatal"));
+                _fatalVariables = variables;
             }
             _airbrake.Send(exception, _fatalVariables);
         }
