@@ -257,6 +257,16 @@ namespace SELVEREN.Common.Csv
 
             streamReader.BaseStream.Seek(0, SeekOrigin.Begin);
 
+            // The reader skips a byte order mark only on its first read, so a mark at the start
+            // is stepped over here, and the reader drops its buffer to read from this position.
+            byte[] preamble = streamReader.CurrentEncoding.GetPreamble();
+            var start = new byte[preamble.Length];
+            if (streamReader.BaseStream.Read(start, 0, start.Length) != start.Length || !start.SequenceEqual(preamble))
+            {
+                streamReader.BaseStream.Seek(0, SeekOrigin.Begin);
+            }
+            streamReader.DiscardBufferedData();
+
             return totalRows;
         }
 
@@ -311,10 +321,14 @@ namespace SELVEREN.Common.Csv
                 _fieldCloser = string.Format(FIELD_CLOSER_FORMAT, ListSeperator);
             }
 
-            // True when the line holds a quote followed by the separator, and any separator
-            // followed by a quote comes after it. With ",": b",c gives true and x,"y",z gives
-            // false. The closing quote must be followed by the separator on this line.
+            // True when the line holds a quote followed by the separator, or ends with a quote,
+            // and any separator followed by a quote comes after it. With ",": b",c and b" give
+            // true and x,"y",z gives false.
             int index = row.IndexOf(_fieldCloser);
+            if (index == -1 && row.EndsWith(DOUBLE_QUOTE))
+            {
+                index = row.Length - 1;
+            }
 
             if (index == -1)
             {

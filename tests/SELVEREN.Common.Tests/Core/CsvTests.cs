@@ -19,6 +19,7 @@ namespace SELVEREN.Common.Tests.Core
         [InlineData("a,b", ";", "a,b")]
         [InlineData("say \"hi\"", ",", "\"say \"\"hi\"\"\"")]
         [InlineData("two\r\nlines", ",", "\"two\r\nlines\"")]
+        [InlineData("lone\rreturn", ",", "\"lone\rreturn\"")]
         [InlineData(" lead", ",", "\" lead\"")]
         [InlineData("trail ", ",", "\"trail \"")]
         [InlineData("", ",", "\"\"")]
@@ -74,9 +75,11 @@ namespace SELVEREN.Common.Tests.Core
             var payload = new CsvPayload(new[] { "Name; full", "Say \"x\"", "Size" });
             payload.AddData(new[] { "North, upper", "two" + NL + "lines", "3" });
             payload.AddData(new[] { "say \"hi\"", "", " 4 " });
+            payload.AddData(new[] { "South", "1", "last" + NL + "field" });
             var (text, _) = Export(payload, true);
 
-            var extraction = Import(text);
+            // Read as a file saved with a byte order mark.
+            var extraction = Import("\uFEFF" + text);
 
             Assert.Equal(payload.Header, extraction.CsvPayload.Header);
             Assert.Equal(payload.Data, extraction.CsvPayload.Data);
