@@ -49,8 +49,9 @@ namespace SELVEREN.Common.IO
       _fileNameWithoutExtension = new Lazy<string>(() => Path.GetFileNameWithoutExtension(_fileInfo.Value.Name));
       _parent = new Lazy<DirectoryPath>(() =>
       {
-        // Null for a root path, so Parent may be null and callers must check it.
-        var parentPath = Path.GetDirectoryName(path);
+        // Taken from the full path, so a bare name has the current directory as parent; null only
+        // for a root path, so callers must check it.
+        var parentPath = Path.GetDirectoryName(_fileInfo.Value.FullName);
         if (!String.IsNullOrWhiteSpace(parentPath))
         {
           return new DirectoryPath(parentPath);

@@ -62,6 +62,8 @@ namespace SELVEREN.Common.Tests.IO
             Assert.Equal("summary.TXT", file.WithName("summary").Name);
             Assert.Equal("summary", _root.CombineWithFilePath("noext").WithName("summary").Name);
             Assert.Equal(other.CombineWithFilePath("report.TXT"), file.WithParent(other));
+            // A bare name lives in the current directory.
+            Assert.Equal(Path.Combine(Environment.CurrentDirectory, "summary.csv"), new FilePath("report.TXT").WithName("summary").WithExtension("csv").FullPath);
 
             file.Touch();
             Assert.True(file.TryDelete());
