@@ -286,7 +286,7 @@ namespace SELVEREN.Common.IO.Ports
         }
         catch (Exception ex)
         {
-          var bailout = await HandleReadError(dataReceiver, ex);
+          var bailout = await HandleReadError(dataReceiver, ex, cancellationToken);
           if (bailout)
           {
             return;
@@ -296,7 +296,7 @@ namespace SELVEREN.Common.IO.Ports
     }
 
 
-    private async Task<bool> HandleReadError(ISerialDataReceiver dataReceiver, Exception exception)
+    private async Task<bool> HandleReadError(ISerialDataReceiver dataReceiver, Exception exception, CancellationToken cancellationToken)
     {
       _logger.Error(exception.Message, exception);
       RaiseErrorReceived(new SerialPortErrorReceivedEventArgs(SerialError.ReadFail));
@@ -313,7 +313,15 @@ namespace SELVEREN.Common.IO.Ports
       {
         return false;
       }
-      await _portSemaphore.WaitAsync();
+      try
+      {
+        // Disable holds the semaphore while it waits for this loop; its cancel ends the loop here.
+        await _portSemaphore.WaitAsync(cancellationToken);
+      }
+      catch (OperationCanceledException)
+      {
+        return true;
+      }
       try
       {
         // Checked under the semaphore so only one caller hooks DataReceived.

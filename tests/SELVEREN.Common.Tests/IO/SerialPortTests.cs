@@ -114,12 +114,46 @@ namespace SELVEREN.Common.Tests.IO
             Assert.Equal(SerialError.ReadFail, await failed.Task.WaitAsync(Wait));
         }
 
+        [Fact]
+        public async Task DisableTakenOnTheThirdReadErrorEnds()
+        {
+            using var port = (SerialPortWrapper)_provider.GetPort();
+            port.PortName = PortEnd;
+            var errors = new SemaphoreSlim(0);
+            var count = 0;
+            Task disabling = null;
+            // The third error in a row turns the loop to events; Disable taken just before must still end.
+            port.ErrorReceived += (_, _) =>
+            {
+                if (++count == 3)
+                {
+                    disabling = port.Disable();
+                }
+                errors.Release();
+            };
+            await port.Enable(new FailingReceiver());
+            using var other = new FileStream(OtherEnd, FileMode.Open, FileAccess.Write);
+            for (var i = 0; i < 3; i++)
+            {
+                other.WriteByte(1);
+                other.Flush();
+                Assert.True(await errors.WaitAsync(Wait));
+            }
+            await disabling.WaitAsync(Wait);
+            Assert.False(port.IsOpen);
+        }
+
         /// <summary>CPU time per thread; a thread that ends while being read counts as none.</summary>
         private static Dictionary<int, TimeSpan> ThreadTimes() =>
             Process.GetCurrentProcess().Threads.Cast<ProcessThread>().ToDictionary(t => t.Id, t =>
             {
                 try { return t.TotalProcessorTime; } catch (InvalidOperationException) { return TimeSpan.Zero; }
             });
+
+        private sealed class FailingReceiver : ISerialDataReceiver
+        {
+            public void ReceiveData(Span<byte> data) => throw new IOException("receiver failed");
+        }
 
         private sealed class Receiver : ISerialDataReceiver
         {
