@@ -80,7 +80,7 @@ namespace SELVEREN.Common.FileSystem
             // a rename that keeps the order leaves the hash unchanged.
             allFiles.Sort(new Comparison<string>((a, b) =>
             {
-                return String.Compare(a, b, true);
+                return String.Compare(a, b, StringComparison.InvariantCultureIgnoreCase);
             }));
 
             return GetHashOfFiles(allFiles);

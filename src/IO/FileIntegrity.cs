@@ -54,9 +54,9 @@ namespace SELVEREN.Common.IO
             }
 
             // Sorting fixes the order in which file bytes are fed in, so the hash does not depend
-            // on enumeration order. The comparison is case-insensitive and culture-sensitive, so
-            // order and hash can differ between cultures.
-            result.Sort((string a, string b) => string.Compare(a, b, StringComparison.CurrentCultureIgnoreCase));
+            // on enumeration order. The comparison is case-insensitive and uses the invariant
+            // culture, so order and hash are the same whatever the machine's culture.
+            result.Sort((string a, string b) => string.Compare(a, b, StringComparison.InvariantCultureIgnoreCase));
             return GetHashOfFiles(result);
         }
 
