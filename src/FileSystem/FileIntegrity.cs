@@ -106,7 +106,7 @@ namespace SELVEREN.Common.FileSystem
             {
                 // Single-file hashes are plain SHA-1 of the content with no salt, so they never
                 // match a folder hash.
-                SHA1CryptoServiceProvider crypto = new SHA1CryptoServiceProvider();
+                using SHA1CryptoServiceProvider crypto = new SHA1CryptoServiceProvider();
                 return crypto.ComputeHash(fs);
             }
         }
@@ -119,7 +119,7 @@ namespace SELVEREN.Common.FileSystem
         /// </summary>
         private static byte[] GetHashOfFiles(IEnumerable<string> files)
         {
-            SHA1CryptoServiceProvider crypto = new SHA1CryptoServiceProvider();
+            using SHA1CryptoServiceProvider crypto = new SHA1CryptoServiceProvider();
             crypto.Initialize();
 
             byte[] buffer = new byte[BUFFER_LENGTH];

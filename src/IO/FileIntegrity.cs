@@ -78,7 +78,7 @@ namespace SELVEREN.Common.IO
 
             using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                var hash = SHA1.Create();
+                using var hash = SHA1.Create();
                 // This is plain SHA-1 with no salt, so it never matches GetDirectoryHash even for
                 // a folder holding only this file.
                 return hash.ComputeHash(fileStream);
@@ -90,7 +90,7 @@ namespace SELVEREN.Common.IO
         /// </summary>
         private static byte[] GetHashOfFiles(IEnumerable<string> files)
         {
-            var hash = SHA1.Create();
+            using var hash = SHA1.Create();
             hash.Initialize();
 
             var buffer = new byte[BUFFER_LENGTH];
