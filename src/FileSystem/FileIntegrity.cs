@@ -80,7 +80,7 @@ namespace SELVEREN.Common.FileSystem
             // a rename that keeps the order leaves the hash unchanged.
             allFiles.Sort(new Comparison<string>((a, b) =>
             {
-                return String.Compare(a, b, true);
+                return String.Compare(a, b, StringComparison.InvariantCultureIgnoreCase);
             }));
 
             return GetHashOfFiles(allFiles);
@@ -106,7 +106,7 @@ namespace SELVEREN.Common.FileSystem
             {
                 // Single-file hashes are plain SHA-1 of the content with no salt, so they never
                 // match a folder hash.
-                SHA1CryptoServiceProvider crypto = new SHA1CryptoServiceProvider();
+                using SHA1CryptoServiceProvider crypto = new SHA1CryptoServiceProvider();
                 return crypto.ComputeHash(fs);
             }
         }
@@ -119,7 +119,7 @@ namespace SELVEREN.Common.FileSystem
         /// </summary>
         private static byte[] GetHashOfFiles(IEnumerable<string> files)
         {
-            SHA1CryptoServiceProvider crypto = new SHA1CryptoServiceProvider();
+            using SHA1CryptoServiceProvider crypto = new SHA1CryptoServiceProvider();
             crypto.Initialize();
 
             byte[] buffer = new byte[BUFFER_LENGTH];

@@ -54,9 +54,9 @@ namespace SELVEREN.Common.IO
             }
 
             // Sorting fixes the order in which file bytes are fed in, so the hash does not depend
-            // on enumeration order. The comparison is case-insensitive and culture-sensitive, so
-            // order and hash can differ between cultures.
-            result.Sort((string a, string b) => string.Compare(a, b, StringComparison.CurrentCultureIgnoreCase));
+            // on enumeration order. The comparison is case-insensitive and uses the invariant
+            // culture, so order and hash are the same whatever the machine's culture.
+            result.Sort((string a, string b) => string.Compare(a, b, StringComparison.InvariantCultureIgnoreCase));
             return GetHashOfFiles(result);
         }
 
@@ -78,7 +78,7 @@ namespace SELVEREN.Common.IO
 
             using (var fileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                var hash = SHA1.Create();
+                using var hash = SHA1.Create();
                 // This is plain SHA-1 with no salt, so it never matches GetDirectoryHash even for
                 // a folder holding only this file.
                 return hash.ComputeHash(fileStream);
@@ -90,7 +90,7 @@ namespace SELVEREN.Common.IO
         /// </summary>
         private static byte[] GetHashOfFiles(IEnumerable<string> files)
         {
-            var hash = SHA1.Create();
+            using var hash = SHA1.Create();
             hash.Initialize();
 
             var buffer = new byte[BUFFER_LENGTH];
