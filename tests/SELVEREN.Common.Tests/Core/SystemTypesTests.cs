@@ -86,6 +86,27 @@ namespace SELVEREN.Common.Tests.Core
         }
 
         [Fact]
+        public void CancellingRightAfterAnAddOrTakeKeepsTheItem()
+        {
+            var queue = new HookedQueue();
+            using var collection = new BlockingCollection(queue);
+            CancellationTokenSource cancel = null;
+            CancellationToken Token() => (cancel = new CancellationTokenSource()).Token;
+            queue.Added = () => cancel.Cancel();
+            queue.Took = taken => { if (taken) cancel.Cancel(); };
+
+            collection.Add(1, Token());
+            Assert.True(collection.TryAdd(2, Token()));
+            Assert.True(collection.TryAdd(3, 1000, Token()));
+            Assert.Equal(1, collection.Take(Token()));
+            Assert.True(collection.TryTake(out var taken, 1000, Token()) && taken == 2);
+
+            var consumed = new List<int>();
+            Assert.Throws<OperationCanceledException>(() => { foreach (var item in collection.GetConsumingEnumerable(Token())) consumed.Add(item); });
+            Assert.Equal(new[] { 3 }, consumed);
+        }
+
+        [Fact]
         public void ConcurrentQueueIsFirstInFirstOut()
         {
             var queue = new ConcurrentQueue();
@@ -134,6 +155,27 @@ namespace SELVEREN.Common.Tests.Core
 
             Assert.Equal(1, runs);
             Assert.Throws<ArgumentNullException>(() => AsyncDisposable.Create(null));
+        }
+
+        /// <summary>Runs Added or Took right after each add or take, where another thread could act.</summary>
+        private class HookedQueue : ConcurrentQueue, System.Collections.Concurrent.IProducerConsumerCollection<int>
+        {
+            public Action Added = () => { };
+            public Action<bool> Took = taken => { };
+
+            bool System.Collections.Concurrent.IProducerConsumerCollection<int>.TryAdd(int item)
+            {
+                Enqueue(item);
+                Added();
+                return true;
+            }
+
+            bool System.Collections.Concurrent.IProducerConsumerCollection<int>.TryTake(out int item)
+            {
+                var taken = TryDequeue(out item);
+                Took(taken);
+                return taken;
+            }
         }
 
         private class Node

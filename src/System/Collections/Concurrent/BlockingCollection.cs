@@ -95,7 +95,7 @@ namespace System.Collections.Concurrent
       {
          var added = false;
          // A cancellation requested before the item is added ends the wait; the throw below then
-         // reports it, even if the item was added.
+         // reports it, unless the item was added.
          while (!added && !cancellationToken.IsCancellationRequested)
          {
             ThrowIfDisposed();
@@ -114,7 +114,8 @@ namespace System.Collections.Concurrent
                Thread.Sleep(20);
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!added)
+            cancellationToken.ThrowIfCancellationRequested();
 
          NotifyConsumingEvents();
       }
@@ -170,9 +171,9 @@ namespace System.Collections.Concurrent
                T data;
                while (_collection.TryTake(out data))
                {
+                  yield return data;
                   ThrowIfDisposed();
                   cancellationToken.ThrowIfCancellationRequested();
-                  yield return data;
                }
 
                // _collection is empty at point.
@@ -215,16 +216,18 @@ namespace System.Collections.Concurrent
       public T Take(CancellationToken cancellationToken)
       {
          // Default is returned only on paths that throw, since cancellation is checked right after
-         // the loop.
+         // the loop when nothing was taken.
          var item = default(T);
-         while (!cancellationToken.IsCancellationRequested && !_collection.TryTake(out item))
+         var taken = false;
+         while (!cancellationToken.IsCancellationRequested && !(taken = _collection.TryTake(out item)))
          {
             ThrowIfDisposed();
             ThrowIfCompleteAdding();
             Thread.Sleep(20);
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!taken)
+            cancellationToken.ThrowIfCancellationRequested();
 
          return item;
       }
@@ -313,7 +316,8 @@ namespace System.Collections.Concurrent
                Thread.Sleep(20);
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!added)
+            cancellationToken.ThrowIfCancellationRequested();
 
          return added;
       }
@@ -349,7 +353,8 @@ namespace System.Collections.Concurrent
             ticks += 20;
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!added)
+            cancellationToken.ThrowIfCancellationRequested();
 
          return added;
       }
@@ -397,7 +402,8 @@ namespace System.Collections.Concurrent
             ticks += 20;
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!taken)
+            cancellationToken.ThrowIfCancellationRequested();
 
          return taken;
       }
