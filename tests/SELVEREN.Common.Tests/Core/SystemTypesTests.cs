@@ -107,6 +107,25 @@ namespace SELVEREN.Common.Tests.Core
         }
 
         [Fact]
+        public void AnItemAddedJustBeforeCompleteAddingIsStillTaken()
+        {
+            // The producer adds its last item and completes right after a take found nothing.
+            static BlockingCollection Completing()
+            {
+                var queue = new HookedQueue();
+                var collection = new BlockingCollection(queue);
+                var done = false;
+                queue.Took = taken => { if (!taken && !done) { done = true; collection.Add(9); collection.CompleteAdding(); } };
+                return collection;
+            }
+
+            using (var collection = Completing())
+                Assert.Equal(9, collection.Take());
+            using (var collection = Completing())
+                Assert.Equal(new[] { 9 }, collection.GetConsumingEnumerable().ToList());
+        }
+
+        [Fact]
         public void ConcurrentQueueIsFirstInFirstOut()
         {
             var queue = new ConcurrentQueue();

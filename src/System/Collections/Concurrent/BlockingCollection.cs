@@ -176,8 +176,9 @@ namespace System.Collections.Concurrent
                   cancellationToken.ThrowIfCancellationRequested();
                }
 
-               // _collection is empty at point.
-               if (_completeAdding == 1)
+               // An item added just before CompleteAdding may have come after the last TryTake,
+               // so the flag is read first and the collection must still be empty.
+               if (_completeAdding == 1 && Count == 0)
                   break;
             }
          }
@@ -201,11 +202,13 @@ namespace System.Collections.Concurrent
       public T Take()
       {
          T item;
-         // No item can come after CompleteAdding, so an empty completed collection throws.
+         // No item can come after CompleteAdding, so a collection still empty once adding is
+         // complete throws.
          while (!_collection.TryTake(out item))
          {
             ThrowIfDisposed();
-            ThrowIfCompleteAdding();
+            if (_completeAdding == 1 && Count == 0)
+               ThrowIfCompleteAdding();
             Thread.Sleep(20);
          }
 
@@ -222,7 +225,8 @@ namespace System.Collections.Concurrent
          while (!cancellationToken.IsCancellationRequested && !(taken = _collection.TryTake(out item)))
          {
             ThrowIfDisposed();
-            ThrowIfCompleteAdding();
+            if (_completeAdding == 1 && Count == 0)
+               ThrowIfCompleteAdding();
             Thread.Sleep(20);
          }
 
