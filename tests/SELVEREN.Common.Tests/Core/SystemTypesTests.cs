@@ -86,6 +86,38 @@ namespace SELVEREN.Common.Tests.Core
         }
 
         [Fact]
+        public void ZeroAndInfiniteTimeoutsAndRealTime()
+        {
+            using var collection = new BlockingCollection(1);
+            Assert.True(collection.TryAdd(1, 0));
+            Assert.False(collection.TryAdd(2, 0, CancellationToken.None));
+
+            var added = false;
+            var adding = new Thread(() => added = collection.TryAdd(2, Timeout.Infinite) && collection.TryAdd(3, Timeout.Infinite, CancellationToken.None));
+            adding.Start();
+            Assert.False(adding.Join(100));
+            Assert.Equal(1, collection.Take());
+            Assert.Equal(2, collection.Take());
+            Assert.True(adding.Join(TimeSpan.FromSeconds(5)) && added);
+
+            var taken = new List<int>();
+            var taking = new Thread(() => { while (collection.TryTake(out var item, Timeout.Infinite)) taken.Add(item); });
+            taking.Start();
+            Assert.False(taking.Join(100));
+            collection.Add(4);
+            collection.CompleteAdding();
+            Assert.True(taking.Join(TimeSpan.FromSeconds(5)));
+            Assert.Equal(new[] { 3, 4 }, taken);
+
+            // Each take of this queue lasts 200 ms, so a timeout counted in 20 ms passes lasts 2 s.
+            var slow = new HookedQueue { Took = _ => Thread.Sleep(200) };
+            using var slowCollection = new BlockingCollection(slow);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Assert.False(slowCollection.TryTake(out _, 200));
+            Assert.InRange(watch.ElapsedMilliseconds, 150, 1500);
+        }
+
+        [Fact]
         public void CancellingRightAfterAnAddOrTakeKeepsTheItem()
         {
             var queue = new HookedQueue();

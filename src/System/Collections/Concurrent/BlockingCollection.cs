@@ -262,8 +262,10 @@ namespace System.Collections.Concurrent
       public bool TryAdd(T item, int timeout)
       {
          var added = false;
-         // Each pass that adds nothing pauses 20 ms; a timeout of 0 or less never tries to add.
-         for (var ticks = 0; !added && ticks < timeout; ticks += 20)
+         // Each pass that adds nothing pauses 20 ms; ticks is the real time spent, so a timeout of
+         // 0 tries once and Timeout.Infinite tries until the item is added.
+         var start = Environment.TickCount;
+         for (var ticks = 0; !added && (timeout == Timeout.Infinite || ticks <= timeout); ticks = Environment.TickCount - start)
          {
             ThrowIfDisposed();
             ThrowIfCompleteAdding();
@@ -331,8 +333,10 @@ namespace System.Collections.Concurrent
       {
          var added = false;
          var ticks = 0;
+         var start = Environment.TickCount;
 
-         while (!cancellationToken.IsCancellationRequested && (ticks < timeout && !added))
+         // As in TryAdd(item, timeout), ticks is the real time spent.
+         while (!cancellationToken.IsCancellationRequested && ((timeout == Timeout.Infinite || ticks <= timeout) && !added))
          {
             ThrowIfDisposed();
             ThrowIfCompleteAdding();
@@ -354,7 +358,7 @@ namespace System.Collections.Concurrent
 
             Thread.Sleep(20);
 
-            ticks += 20;
+            ticks = Environment.TickCount - start;
          }
 
          if (!added)
@@ -374,12 +378,17 @@ namespace System.Collections.Concurrent
       {
          var taken = false;
          var ticks = 0;
-         // The take is tried before the timeout check, so a timeout of 0 still makes one attempt.
-         while (!(taken = _collection.TryTake(out item)) && ticks < timeout)
+         var start = Environment.TickCount;
+         // The take is tried before the timeout check, so a timeout of 0 still makes one attempt;
+         // ticks is the real time spent, and an empty collection whose adding is complete ends the
+         // wait, which Timeout.Infinite would otherwise never end.
+         while (!(taken = _collection.TryTake(out item)) && (timeout == Timeout.Infinite || ticks < timeout))
          {
             ThrowIfDisposed();
+            if (_completeAdding == 1 && Count == 0)
+               break;
             Thread.Sleep(20);
-            ticks += 20;
+            ticks = Environment.TickCount - start;
          }
 
          return taken;
@@ -398,12 +407,16 @@ namespace System.Collections.Concurrent
 
          var taken = false;
          var ticks = 0;
-         while (!cancellationToken.IsCancellationRequested && (!(taken = _collection.TryTake(out item)) && ticks < timeout))
+         var start = Environment.TickCount;
+         // As in TryTake(out item, timeout).
+         while (!cancellationToken.IsCancellationRequested && (!(taken = _collection.TryTake(out item)) && (timeout == Timeout.Infinite || ticks < timeout)))
          {
             ThrowIfDisposed();
+            if (_completeAdding == 1 && Count == 0)
+               break;
             Thread.Sleep(20);
 
-            ticks += 20;
+            ticks = Environment.TickCount - start;
          }
 
          if (!taken)
