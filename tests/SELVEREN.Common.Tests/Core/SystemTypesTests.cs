@@ -86,6 +86,78 @@ namespace SELVEREN.Common.Tests.Core
         }
 
         [Fact]
+        public void ZeroAndInfiniteTimeoutsAndRealTime()
+        {
+            using var collection = new BlockingCollection(1);
+            Assert.True(collection.TryAdd(1, 0));
+            Assert.False(collection.TryAdd(2, 0, CancellationToken.None));
+
+            var added = false;
+            var adding = new Thread(() => added = collection.TryAdd(2, Timeout.Infinite) && collection.TryAdd(3, Timeout.Infinite, CancellationToken.None));
+            adding.Start();
+            Assert.False(adding.Join(100));
+            Assert.Equal(1, collection.Take());
+            Assert.Equal(2, collection.Take());
+            Assert.True(adding.Join(TimeSpan.FromSeconds(5)) && added);
+
+            var taken = new List<int>();
+            var taking = new Thread(() => { while (collection.TryTake(out var item, Timeout.Infinite)) taken.Add(item); });
+            taking.Start();
+            Assert.False(taking.Join(100));
+            collection.Add(4);
+            collection.CompleteAdding();
+            Assert.True(taking.Join(TimeSpan.FromSeconds(5)));
+            Assert.Equal(new[] { 3, 4 }, taken);
+
+            // Each take of this queue lasts 200 ms, so a timeout counted in 20 ms passes lasts 2 s.
+            var slow = new HookedQueue { Took = _ => Thread.Sleep(200) };
+            using var slowCollection = new BlockingCollection(slow);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Assert.False(slowCollection.TryTake(out _, 200));
+            Assert.InRange(watch.ElapsedMilliseconds, 150, 1500);
+        }
+
+        [Fact]
+        public void CancellingRightAfterAnAddOrTakeKeepsTheItem()
+        {
+            var queue = new HookedQueue();
+            using var collection = new BlockingCollection(queue);
+            CancellationTokenSource cancel = null;
+            CancellationToken Token() => (cancel = new CancellationTokenSource()).Token;
+            queue.Added = () => cancel.Cancel();
+            queue.Took = taken => { if (taken) cancel.Cancel(); };
+
+            collection.Add(1, Token());
+            Assert.True(collection.TryAdd(2, Token()));
+            Assert.True(collection.TryAdd(3, 1000, Token()));
+            Assert.Equal(1, collection.Take(Token()));
+            Assert.True(collection.TryTake(out var taken, 1000, Token()) && taken == 2);
+
+            var consumed = new List<int>();
+            Assert.Throws<OperationCanceledException>(() => { foreach (var item in collection.GetConsumingEnumerable(Token())) consumed.Add(item); });
+            Assert.Equal(new[] { 3 }, consumed);
+        }
+
+        [Fact]
+        public void AnItemAddedJustBeforeCompleteAddingIsStillTaken()
+        {
+            // The producer adds its last item and completes right after a take found nothing.
+            static BlockingCollection Completing()
+            {
+                var queue = new HookedQueue();
+                var collection = new BlockingCollection(queue);
+                var done = false;
+                queue.Took = taken => { if (!taken && !done) { done = true; collection.Add(9); collection.CompleteAdding(); } };
+                return collection;
+            }
+
+            using (var collection = Completing())
+                Assert.Equal(9, collection.Take());
+            using (var collection = Completing())
+                Assert.Equal(new[] { 9 }, collection.GetConsumingEnumerable().ToList());
+        }
+
+        [Fact]
         public void ConcurrentQueueIsFirstInFirstOut()
         {
             var queue = new ConcurrentQueue();
@@ -134,6 +206,27 @@ namespace SELVEREN.Common.Tests.Core
 
             Assert.Equal(1, runs);
             Assert.Throws<ArgumentNullException>(() => AsyncDisposable.Create(null));
+        }
+
+        /// <summary>Runs Added or Took right after each add or take, where another thread could act.</summary>
+        private class HookedQueue : ConcurrentQueue, System.Collections.Concurrent.IProducerConsumerCollection<int>
+        {
+            public Action Added = () => { };
+            public Action<bool> Took = taken => { };
+
+            bool System.Collections.Concurrent.IProducerConsumerCollection<int>.TryAdd(int item)
+            {
+                Enqueue(item);
+                Added();
+                return true;
+            }
+
+            bool System.Collections.Concurrent.IProducerConsumerCollection<int>.TryTake(out int item)
+            {
+                var taken = TryDequeue(out item);
+                Took(taken);
+                return taken;
+            }
         }
 
         private class Node

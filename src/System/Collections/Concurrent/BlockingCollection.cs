@@ -95,7 +95,7 @@ namespace System.Collections.Concurrent
       {
          var added = false;
          // A cancellation requested before the item is added ends the wait; the throw below then
-         // reports it, even if the item was added.
+         // reports it, unless the item was added.
          while (!added && !cancellationToken.IsCancellationRequested)
          {
             ThrowIfDisposed();
@@ -114,7 +114,8 @@ namespace System.Collections.Concurrent
                Thread.Sleep(20);
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!added)
+            cancellationToken.ThrowIfCancellationRequested();
 
          NotifyConsumingEvents();
       }
@@ -170,13 +171,14 @@ namespace System.Collections.Concurrent
                T data;
                while (_collection.TryTake(out data))
                {
+                  yield return data;
                   ThrowIfDisposed();
                   cancellationToken.ThrowIfCancellationRequested();
-                  yield return data;
                }
 
-               // _collection is empty at point.
-               if (_completeAdding == 1)
+               // An item added just before CompleteAdding may have come after the last TryTake,
+               // so the flag is read first and the collection must still be empty.
+               if (_completeAdding == 1 && Count == 0)
                   break;
             }
          }
@@ -200,11 +202,13 @@ namespace System.Collections.Concurrent
       public T Take()
       {
          T item;
-         // No item can come after CompleteAdding, so an empty completed collection throws.
+         // No item can come after CompleteAdding, so a collection still empty once adding is
+         // complete throws.
          while (!_collection.TryTake(out item))
          {
             ThrowIfDisposed();
-            ThrowIfCompleteAdding();
+            if (_completeAdding == 1 && Count == 0)
+               ThrowIfCompleteAdding();
             Thread.Sleep(20);
          }
 
@@ -215,16 +219,19 @@ namespace System.Collections.Concurrent
       public T Take(CancellationToken cancellationToken)
       {
          // Default is returned only on paths that throw, since cancellation is checked right after
-         // the loop.
+         // the loop when nothing was taken.
          var item = default(T);
-         while (!cancellationToken.IsCancellationRequested && !_collection.TryTake(out item))
+         var taken = false;
+         while (!cancellationToken.IsCancellationRequested && !(taken = _collection.TryTake(out item)))
          {
             ThrowIfDisposed();
-            ThrowIfCompleteAdding();
+            if (_completeAdding == 1 && Count == 0)
+               ThrowIfCompleteAdding();
             Thread.Sleep(20);
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!taken)
+            cancellationToken.ThrowIfCancellationRequested();
 
          return item;
       }
@@ -255,8 +262,10 @@ namespace System.Collections.Concurrent
       public bool TryAdd(T item, int timeout)
       {
          var added = false;
-         // Each pass that adds nothing pauses 20 ms; a timeout of 0 or less never tries to add.
-         for (var ticks = 0; !added && ticks < timeout; ticks += 20)
+         // Each pass that adds nothing pauses 20 ms; ticks is the real time spent, so a timeout of
+         // 0 tries once and Timeout.Infinite tries until the item is added.
+         var start = Environment.TickCount;
+         for (var ticks = 0; !added && (timeout == Timeout.Infinite || ticks <= timeout); ticks = Environment.TickCount - start)
          {
             ThrowIfDisposed();
             ThrowIfCompleteAdding();
@@ -313,7 +322,8 @@ namespace System.Collections.Concurrent
                Thread.Sleep(20);
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!added)
+            cancellationToken.ThrowIfCancellationRequested();
 
          return added;
       }
@@ -323,8 +333,10 @@ namespace System.Collections.Concurrent
       {
          var added = false;
          var ticks = 0;
+         var start = Environment.TickCount;
 
-         while (!cancellationToken.IsCancellationRequested && (ticks < timeout && !added))
+         // As in TryAdd(item, timeout), ticks is the real time spent.
+         while (!cancellationToken.IsCancellationRequested && ((timeout == Timeout.Infinite || ticks <= timeout) && !added))
          {
             ThrowIfDisposed();
             ThrowIfCompleteAdding();
@@ -346,10 +358,11 @@ namespace System.Collections.Concurrent
 
             Thread.Sleep(20);
 
-            ticks += 20;
+            ticks = Environment.TickCount - start;
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!added)
+            cancellationToken.ThrowIfCancellationRequested();
 
          return added;
       }
@@ -365,12 +378,17 @@ namespace System.Collections.Concurrent
       {
          var taken = false;
          var ticks = 0;
-         // The take is tried before the timeout check, so a timeout of 0 still makes one attempt.
-         while (!(taken = _collection.TryTake(out item)) && ticks < timeout)
+         var start = Environment.TickCount;
+         // The take is tried before the timeout check, so a timeout of 0 still makes one attempt;
+         // ticks is the real time spent, and an empty collection whose adding is complete ends the
+         // wait, which Timeout.Infinite would otherwise never end.
+         while (!(taken = _collection.TryTake(out item)) && (timeout == Timeout.Infinite || ticks < timeout))
          {
             ThrowIfDisposed();
+            if (_completeAdding == 1 && Count == 0)
+               break;
             Thread.Sleep(20);
-            ticks += 20;
+            ticks = Environment.TickCount - start;
          }
 
          return taken;
@@ -389,15 +407,20 @@ namespace System.Collections.Concurrent
 
          var taken = false;
          var ticks = 0;
-         while (!cancellationToken.IsCancellationRequested && (!(taken = _collection.TryTake(out item)) && ticks < timeout))
+         var start = Environment.TickCount;
+         // As in TryTake(out item, timeout).
+         while (!cancellationToken.IsCancellationRequested && (!(taken = _collection.TryTake(out item)) && (timeout == Timeout.Infinite || ticks < timeout)))
          {
             ThrowIfDisposed();
+            if (_completeAdding == 1 && Count == 0)
+               break;
             Thread.Sleep(20);
 
-            ticks += 20;
+            ticks = Environment.TickCount - start;
          }
 
-         cancellationToken.ThrowIfCancellationRequested();
+         if (!taken)
+            cancellationToken.ThrowIfCancellationRequested();
 
          return taken;
       }
