@@ -70,7 +70,7 @@ namespace SELVEREN.Common
         /// </summary>
         public static TOut Use<TUse, TOut>(TUse obj, Func<TUse, TOut> func) where TUse : IDisposable
         {
-            using (TUse obj1 = obj)
+            using (obj)
             {
                 return func(obj);
             }
