@@ -45,21 +45,19 @@ namespace System.Collections.Concurrent
       /// <summary>Get the number of items in the BlockingCollection.</summary>
       public int Count
       {
-         // Casts to ICollection, so the backing collection must implement it or this throws
-         // InvalidCastException; every add and count path makes the same cast.
-         get { return ((ICollection)_collection).Count; }
+         get { return _collection.Count; }
       }
 
       /// <summary>Gets a value indicating whether the BlockingCollection is synchronized or not.</summary>
       public bool IsSynchronized
       {
-         get { return ((ICollection)_collection).IsSynchronized; }
+         get { return _collection.IsSynchronized; }
       }
 
       /// <summary>Gets an object that can be used to synchronize access to the collection.</summary>
       public object SyncRoot
       {
-         get { return ((ICollection)_collection).SyncRoot; }
+         get { return _collection.SyncRoot; }
       }
 
       /// <summary>Add an item to the BlockingCollection or wait until it could be added if the BlockingCollection <see cref="T:System.Collections.Concurrent.BlockingCollection[T]" /> is bounded.</summary>
@@ -73,12 +71,12 @@ namespace System.Collections.Concurrent
 
             // The Count check and the TryAdd share the collection's SyncRoot lock so two producers
             // cannot both pass the check and exceed the bound.
-            lock (((ICollection)_collection).SyncRoot)
+            lock (_collection.SyncRoot)
             {
                if (_boundedCapacity == 0)
                   added = _collection.TryAdd(item);
 
-               else if (((ICollection)_collection).Count < _boundedCapacity)
+               else if (_collection.Count < _boundedCapacity)
                   added = _collection.TryAdd(item);
             }
 
@@ -101,12 +99,12 @@ namespace System.Collections.Concurrent
             ThrowIfDisposed();
             ThrowIfCompleteAdding();
 
-            lock (((ICollection)_collection).SyncRoot)
+            lock (_collection.SyncRoot)
             {
                if (_boundedCapacity == 0)
                   added = _collection.TryAdd(item);
 
-               else if (((ICollection)_collection).Count < _boundedCapacity)
+               else if (_collection.Count < _boundedCapacity)
                   added = _collection.TryAdd(item);
             }
 
@@ -131,7 +129,7 @@ namespace System.Collections.Concurrent
       /// <summary>Copy each items of collection of the BlockingCollection[T] into an Array starting at the specified index.</summary>
       public void CopyTo(Array array, int index)
       {
-         ((ICollection)_collection).CopyTo(array, index);
+         _collection.CopyTo(array, index);
       }
 
       /// <summary>Release handle and corresponding resources of the BlockingCollection[T].</summary>
@@ -243,12 +241,12 @@ namespace System.Collections.Concurrent
          ThrowIfCompleteAdding();
 
          var added = false;
-         lock (((ICollection)_collection).SyncRoot)
+         lock (_collection.SyncRoot)
          {
             if (_boundedCapacity == 0)
                added = _collection.TryAdd(item);
 
-            else if (((ICollection)_collection).Count < _boundedCapacity)
+            else if (_collection.Count < _boundedCapacity)
                added = _collection.TryAdd(item);
          }
 
@@ -270,14 +268,14 @@ namespace System.Collections.Concurrent
             ThrowIfDisposed();
             ThrowIfCompleteAdding();
 
-            lock (((ICollection)_collection).SyncRoot)
+            lock (_collection.SyncRoot)
             {
                if (_boundedCapacity == 0)
                   added = _collection.TryAdd(item);
 
                // This is not an else branch; with _boundedCapacity 0 the count is never below 0,
                // so the item is added at most once.
-               if (((ICollection)_collection).Count < _boundedCapacity)
+               if (_collection.Count < _boundedCapacity)
                   added = _collection.TryAdd(item);
             }
 
@@ -307,12 +305,12 @@ namespace System.Collections.Concurrent
             ThrowIfDisposed();
             ThrowIfCompleteAdding();
 
-            lock (((ICollection)_collection).SyncRoot)
+            lock (_collection.SyncRoot)
             {
                if (_boundedCapacity == 0)
                   added = _collection.TryAdd(item);
 
-               else if (((ICollection)_collection).Count < _boundedCapacity)
+               else if (_collection.Count < _boundedCapacity)
                   added = _collection.TryAdd(item);
             }
 
@@ -341,12 +339,12 @@ namespace System.Collections.Concurrent
             ThrowIfDisposed();
             ThrowIfCompleteAdding();
 
-            lock (((ICollection)_collection).SyncRoot)
+            lock (_collection.SyncRoot)
             {
                if (_boundedCapacity == 0)
                   added = _collection.TryAdd(item);
 
-               else if (((ICollection)_collection).Count < _boundedCapacity)
+               else if (_collection.Count < _boundedCapacity)
                   added = _collection.TryAdd(item);
             }
 
