@@ -165,8 +165,7 @@ namespace SELVEREN.Common.Configurations
             {
                 // Any int is accepted, even one with no named member. The unboxing works when T's
                 // underlying type is int.
-                var t = (T)((object)i);
-                return ConvertToDisplay(t);
+                return ConvertToDisplay((T)((object)i));
             }
 
             return value as string;
