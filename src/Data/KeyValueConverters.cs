@@ -3,7 +3,7 @@ namespace SELVEREN.Common.Data
     using System;
     using System.Globalization;
 
-    public static class KeyValueStubs
+    public static class KeyValueConverters
     {
         /// <summary>
         /// Strings round-trip unchanged, including null.
