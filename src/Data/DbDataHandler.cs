@@ -38,7 +38,7 @@ namespace SELVEREN.Common.Data
         /// </summary>
         public static bool GetBoolean(long value)
         {
-            return value == (long)1;
+            return value == 1;
         }
 
         public static bool GetBoolean(int value)

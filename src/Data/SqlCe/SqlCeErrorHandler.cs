@@ -70,7 +70,7 @@ namespace SELVEREN.Common.Data.SqlCe
             else
             {
                 // Other values drop the 0x40000 offset instead, e.g. 0x40E3F - 0x40000 = 3647.
-                result = sqlCeException.HResult - unchecked ((int) 0x40000);
+                result = sqlCeException.HResult - 0x40000;
             }
 
             // Only 3639 and 3647 get their own types.
