@@ -19,8 +19,7 @@ namespace SELVEREN.Common.SqlCe
         public T CreateDatabase<T>(string fileName) where T : SqlCeDatabase
         {
             CreateDatabaseFile(fileName);
-            var result = (T) Activator.CreateInstance(typeof (T), fileName);
-            return result;
+            return (T) Activator.CreateInstance(typeof (T), fileName);
         }
 
         public T CreateDatabase<T>(string fileName, IList<string> schemaSqlQueries) where T : SqlCeDatabase
@@ -29,8 +28,7 @@ namespace SELVEREN.Common.SqlCe
             // The schema is loaded before T is constructed, so the returned instance never sees a
             // file without its tables.
             LoadSchema(fileName, schemaSqlQueries);
-            var result = (T) Activator.CreateInstance(typeof (T), fileName);
-            return result;
+            return (T) Activator.CreateInstance(typeof (T), fileName);
         }
 
         private void CreateDatabaseFile(string fileName)

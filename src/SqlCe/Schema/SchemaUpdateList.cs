@@ -86,9 +86,7 @@ namespace SELVEREN.Common.SqlCe.Schema
         {
             XmlSerializer serial = new XmlSerializer(typeof(SchemaUpdateList));
 
-            var schemaUpdateList = (SchemaUpdateList)serial.Deserialize(stream);
-
-            return schemaUpdateList;
+            return (SchemaUpdateList)serial.Deserialize(stream);
         }
 
         #endregion Document Member Functions
