@@ -157,8 +157,8 @@ namespace SELVEREN.Common.Data.SqlCe
 
                 // Connection is read while the lock is held; this works because C# locks are
                 // re-entrant on the same thread.
-                var cescTransaction = Connection.BeginTransaction();
-                _transactions.Add(Thread.CurrentThread.ManagedThreadId, cescTransaction);
+                var transaction = Connection.BeginTransaction();
+                _transactions.Add(Thread.CurrentThread.ManagedThreadId, transaction);
             }
         }
 
