@@ -224,7 +224,7 @@ namespace SELVEREN.Common.Data
         {
             int ordinal;
 
-            // TryGetOrdinal is an extension not shown here. A missing column gives null, while a
+            // TryGetOrdinal is in DataRecordExtensions. A missing column gives null, while a
             // NULL value in an existing column gives false.
             if (record.TryGetOrdinal(fieldName, out ordinal))
             {
