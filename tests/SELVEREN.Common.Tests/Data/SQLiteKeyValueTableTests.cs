@@ -25,20 +25,20 @@ namespace SELVEREN.Common.Tests.Data
 
             var store = db.KeyValueStore;
             Assert.False(db.HasTable("KeyValueStore"));
-            Assert.False(store.TryGet("missing", KeyValueConverters.IntOut, out var missing));
+            Assert.False(store.TryGet("missing", KeyValueStubs.IntOut, out var missing));
             Assert.Equal(0, missing);
             Assert.True(db.HasTable("KeyValueStore"));
 
-            store.Set("s", "text", KeyValueConverters.StringIn);
-            store.Set("i", 1, KeyValueConverters.IntIn);
-            store.Set("i", 42, KeyValueConverters.IntIn);
-            store.Set("ni", null, KeyValueConverters.NullableIntIn);
-            store.Set("d", 2.5, KeyValueConverters.DoubleIn);
-            store.Set("nd", 0.25, KeyValueConverters.NullableDoubleIn);
-            store.Set("dt", when, KeyValueConverters.DateTimeIn);
-            store.Set("ts", TimeSpan.FromMinutes(90), KeyValueConverters.TimeSpanIn);
-            store.Set("nts", null, KeyValueConverters.NullableTimeSpanIn);
-            store.Set("gone", "x", KeyValueConverters.StringIn);
+            store.Set("s", "text", KeyValueStubs.StringIn);
+            store.Set("i", 1, KeyValueStubs.IntIn);
+            store.Set("i", 42, KeyValueStubs.IntIn);
+            store.Set("ni", null, KeyValueStubs.NullableIntIn);
+            store.Set("d", 2.5, KeyValueStubs.DoubleIn);
+            store.Set("nd", 0.25, KeyValueStubs.NullableDoubleIn);
+            store.Set("dt", when, KeyValueStubs.DateTimeIn);
+            store.Set("ts", TimeSpan.FromMinutes(90), KeyValueStubs.TimeSpanIn);
+            store.Set("nts", null, KeyValueStubs.NullableTimeSpanIn);
+            store.Set("gone", "x", KeyValueStubs.StringIn);
             store.Remove("gone");
             store.Remove("never there");
 
@@ -46,15 +46,15 @@ namespace SELVEREN.Common.Tests.Data
             db.Open();
 
             Assert.Same(store, db.KeyValueStore);
-            Assert.Equal("text", Get(store, "s", KeyValueConverters.StringOut));
-            Assert.Equal(42, Get(store, "i", KeyValueConverters.IntOut));
-            Assert.Null(Get(store, "ni", KeyValueConverters.NullableIntOut));
-            Assert.Equal(2.5, Get(store, "d", KeyValueConverters.DoubleOut));
-            Assert.Equal(0.25, Get(store, "nd", KeyValueConverters.NullableDoubleOut));
-            Assert.Equal(when, Get(store, "dt", KeyValueConverters.DateTimeOut).ToUniversalTime());
-            Assert.Equal(TimeSpan.FromMinutes(90), Get(store, "ts", KeyValueConverters.TimeSpanOut));
-            Assert.Null(Get(store, "nts", KeyValueConverters.NullableTimeSpanOut));
-            Assert.False(store.TryGet("gone", KeyValueConverters.StringOut, out var gone));
+            Assert.Equal("text", Get(store, "s", KeyValueStubs.StringOut));
+            Assert.Equal(42, Get(store, "i", KeyValueStubs.IntOut));
+            Assert.Null(Get(store, "ni", KeyValueStubs.NullableIntOut));
+            Assert.Equal(2.5, Get(store, "d", KeyValueStubs.DoubleOut));
+            Assert.Equal(0.25, Get(store, "nd", KeyValueStubs.NullableDoubleOut));
+            Assert.Equal(when, Get(store, "dt", KeyValueStubs.DateTimeOut).ToUniversalTime());
+            Assert.Equal(TimeSpan.FromMinutes(90), Get(store, "ts", KeyValueStubs.TimeSpanOut));
+            Assert.Null(Get(store, "nts", KeyValueStubs.NullableTimeSpanOut));
+            Assert.False(store.TryGet("gone", KeyValueStubs.StringOut, out var gone));
             Assert.Null(gone);
 
             // Each thread has its own table on its own connection, over the same rows.
@@ -63,7 +63,7 @@ namespace SELVEREN.Common.Tests.Data
             var thread = new Thread(() =>
             {
                 other = db.KeyValueStore;
-                other.TryGet("i", KeyValueConverters.IntOut, out otherValue);
+                other.TryGet("i", KeyValueStubs.IntOut, out otherValue);
             });
             thread.Start();
             thread.Join();

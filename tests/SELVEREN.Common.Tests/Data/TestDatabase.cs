@@ -27,16 +27,16 @@ namespace SELVEREN.Common.Tests.Data
 
         private SchemaVersion Read(string key)
         {
-            return KeyValueStore.TryGet(key + ".Major", KeyValueConverters.IntOut, out var major)
-                   && KeyValueStore.TryGet(key + ".Minor", KeyValueConverters.IntOut, out var minor)
+            return KeyValueStore.TryGet(key + ".Major", KeyValueStubs.IntOut, out var major)
+                   && KeyValueStore.TryGet(key + ".Minor", KeyValueStubs.IntOut, out var minor)
                 ? new SchemaVersion(major, minor)
                 : null;
         }
 
         private void Write(string key, SchemaVersion version)
         {
-            KeyValueStore.Set(key + ".Major", version.Major, KeyValueConverters.IntIn);
-            KeyValueStore.Set(key + ".Minor", version.Minor, KeyValueConverters.IntIn);
+            KeyValueStore.Set(key + ".Major", version.Major, KeyValueStubs.IntIn);
+            KeyValueStore.Set(key + ".Minor", version.Minor, KeyValueStubs.IntIn);
         }
     }
 }

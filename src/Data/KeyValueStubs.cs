@@ -3,7 +3,7 @@ namespace SELVEREN.Common.Data
     using System;
     using System.Globalization;
 
-    public static class KeyValueConverters
+    public static class KeyValueStubs
     {
         /// <summary>
         /// Strings round-trip unchanged, including null.
