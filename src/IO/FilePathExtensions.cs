@@ -24,10 +24,7 @@ namespace SELVEREN.Common.IO
       var target = String.IsNullOrWhiteSpace(filename) ? filePath.Name : filename;
       var destination = directory.CombineWithFilePath(target);
 
-      var result =
-        await filePath.CopyToAsync(destination, overwrite).ConfigureAwait(false);
-
-      return result;
+      return await filePath.CopyToAsync(destination, overwrite).ConfigureAwait(false);
     }
 
     /// <summary>
