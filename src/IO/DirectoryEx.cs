@@ -59,7 +59,7 @@ namespace SELVEREN.Common.IO
 			// Both lists are taken before copying starts, so items created during the copy are not
 			// picked up.
 			var subPaths = GetDirectories(path, true);
-			var list = GetFiles(path, true);
+			var filePaths = GetFiles(path, true);
 
 			foreach (var subPath in subPaths)
 			{
@@ -72,7 +72,7 @@ namespace SELVEREN.Common.IO
 			}
 
 			var file = new FileEx();
-			foreach (var item in list)
+			foreach (var item in filePaths)
 			{
 				var destFile = Path.Combine(destination, Path.GetRelativePath(path, item));
 				// With overwrite false existing files are skipped instead of letting Copy throw.

@@ -36,19 +36,19 @@ namespace SELVEREN.Common.IO
                 throw new ArgumentException("The file doesn't exist.", nameof(directoryName));
             }
 
-            var result = new List<string>();
+            var allFiles = new List<string>();
             if (recursive)
             {
-                GetAllFiles(directoryName, result);
+                GetAllFiles(directoryName, allFiles);
             }
             else
             {
                 var directoryFiles = Directory.GetFiles(directoryName);
-                result.AddRange(directoryFiles.ToList());
+                allFiles.AddRange(directoryFiles.ToList());
             }
 
             // A directory without files gives null instead of a hash of the salt alone.
-            if (result.Count == 0)
+            if (allFiles.Count == 0)
             {
                 return null;
             }
@@ -56,8 +56,8 @@ namespace SELVEREN.Common.IO
             // Sorting fixes the order in which file bytes are fed in, so the hash does not depend
             // on enumeration order. The comparison is case-insensitive and uses the invariant
             // culture, so order and hash are the same whatever the machine's culture.
-            result.Sort((string a, string b) => string.Compare(a, b, StringComparison.InvariantCultureIgnoreCase));
-            return GetHashOfFiles(result);
+            allFiles.Sort((string a, string b) => string.Compare(a, b, StringComparison.InvariantCultureIgnoreCase));
+            return GetHashOfFiles(allFiles);
         }
 
         /// <summary>
