@@ -52,14 +52,14 @@ namespace SELVEREN.Common.Licensing
 			var extension = Path.GetExtension(url);
 			if (".zip".Equals(extension))
 			{
-				var updateFileLocation = new FtpZipSoftwareUpdate(version, url, releaseDate, ZipExeName, LicenseServer.FtpCredentials);
-				_updates.Add(updateFileLocation);
+				var zipSoftwareUpdate = new FtpZipSoftwareUpdate(version, url, releaseDate, ZipExeName, LicenseServer.FtpCredentials);
+				_updates.Add(zipSoftwareUpdate);
 			}
 
 			if (".exe".Equals(extension))
 			{
-				var updateFileLocation = Path.GetFileName(url);
-				var directSoftwareUpdate = new FtpExeSoftwareUpdate(version, url, releaseDate, updateFileLocation, LicenseServer.FtpCredentials);
+				var installExecutableName = Path.GetFileName(url);
+				var directSoftwareUpdate = new FtpExeSoftwareUpdate(version, url, releaseDate, installExecutableName, LicenseServer.FtpCredentials);
 				_updates.Add(directSoftwareUpdate);
 			}
 		}
@@ -86,13 +86,13 @@ namespace SELVEREN.Common.Licensing
 
 			var releaseDateNode = versionNode.SelectSingleNode("releaseDate");
 			DateTime? releaseDate = null;
-			DateTime exportDate;
+			DateTime parsedReleaseDate;
 			if (releaseDateNode != null && releaseDateNode.FirstChild != null && !String.IsNullOrEmpty(releaseDateNode.FirstChild.Value))
 			{
 				var dateString = releaseDateNode.FirstChild.Value.Trim();
-				if (DateTime.TryParseExact(dateString, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out exportDate))
+				if (DateTime.TryParseExact(dateString, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedReleaseDate))
 				{
-					releaseDate = exportDate;
+					releaseDate = parsedReleaseDate;
 				}
 			}
 
