@@ -74,13 +74,13 @@ namespace SELVEREN.Common.Licensing
 
 			var version = new Version(versionNumberNode.FirstChild.Value);
 
-			var locationtNode = versionNode.SelectSingleNode("location");
-			if (locationtNode == null || locationtNode.FirstChild == null || String.IsNullOrEmpty(locationtNode.FirstChild.Value))
+			var locationNode = versionNode.SelectSingleNode("location");
+			if (locationNode == null || locationNode.FirstChild == null || String.IsNullOrEmpty(locationNode.FirstChild.Value))
 			{
 				return;
 			}
 
-			var location = locationtNode.FirstChild.Value;
+			var location = locationNode.FirstChild.Value;
 			// First check if there is a update date parameter
 
 

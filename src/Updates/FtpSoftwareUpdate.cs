@@ -137,12 +137,12 @@ namespace SELVEREN.Common.Updates
                             throw new WebException("The web response did not return a stream to the update.");
                         }
 
-                        var directoryexWrapper = new DirectoryEx();
-                        if (directoryexWrapper.Exists(downloadPath))
+                        var directoryEx = new DirectoryEx();
+                        if (directoryEx.Exists(downloadPath))
                         {
-                            directoryexWrapper.Delete(downloadPath, true);
+                            directoryEx.Delete(downloadPath, true);
                         }
-                        directoryexWrapper.CreateDirectory(downloadPath, true);
+                        directoryEx.CreateDirectory(downloadPath, true);
 
                         using (var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None))
                         {
