@@ -128,9 +128,9 @@ namespace SELVEREN.Common.Android
                 // Paired devices are reported first, since discovery broadcasts may not include
                 // devices that are already paired.
                 var bondedDevices = adapter.BondedDevices ?? Array.Empty<BluetoothDevice>();
-                foreach (var b in bondedDevices)
+                foreach (var bondedDevice in bondedDevices)
                 {
-                    await FoundDevice(b);
+                    await FoundDevice(bondedDevice);
                 }
 
                 // This waits until the Finished broadcast arrives, or returns false if discovery
@@ -168,7 +168,7 @@ namespace SELVEREN.Common.Android
             private readonly BluetoothAdapter _adapter;
             private readonly ILogger _logger;
             private readonly Func<BluetoothDevice, Task> _onDiscovered;
-            private readonly TaskCompletionSource<bool> _receivedFinishplCompletion = new();
+            private readonly TaskCompletionSource<bool> _receivedFinishCompletion = new();
             private readonly TaskCompletionSource<bool> _receivedStartCompletion = new();
             private readonly CancellationTokenRegistration _cancellationRegistration;
 
@@ -184,7 +184,7 @@ namespace SELVEREN.Common.Android
                 {
                     SignalStop();
                     _receivedStartCompletion.TrySetCanceled();
-                    _receivedFinishplCompletion.TrySetCanceled();
+                    _receivedFinishCompletion.TrySetCanceled();
                 });
             }
 
@@ -216,7 +216,7 @@ namespace SELVEREN.Common.Android
                         // If Finished arrives with no Started, this makes DiscoverDevices report
                         // that discovery did not start.
                         _receivedStartCompletion.TrySetResult(false);
-                        _receivedFinishplCompletion.TrySetResult(true);
+                        _receivedFinishCompletion.TrySetResult(true);
                         break;
                 }
             }
@@ -236,7 +236,7 @@ namespace SELVEREN.Common.Android
                     return false;
                 }
 
-                await _receivedFinishplCompletion.Task.ConfigureAwait(false);
+                await _receivedFinishCompletion.Task.ConfigureAwait(false);
                 return true;
             }
 
@@ -247,7 +247,7 @@ namespace SELVEREN.Common.Android
                 {
                     // Timeout and cancellation are swallowed so that cleanup in the finally block
                     // always runs.
-                    await _receivedFinishplCompletion.Task.WithTimeout(TimeSpan.FromSeconds(5));
+                    await _receivedFinishCompletion.Task.WithTimeout(TimeSpan.FromSeconds(5));
                 }
                 catch (TimeoutException)
                 {
