@@ -74,15 +74,15 @@ public sealed class AsyncActivityResultAdapter
         return intermediateTask.TaskCompletionSource.Task;
     }
 
-    private IntermediateTask? GetIntermediateTask(int returnCode, bool remove = false)
+    private IntermediateTask? GetIntermediateTask(int requestCode, bool remove = false)
     {
         if (remove)
         {
-            _pendingTasks.TryRemove(returnCode, out var intermediateTask);
+            _pendingTasks.TryRemove(requestCode, out var intermediateTask);
             return intermediateTask;
         }
 
-        _pendingTasks.TryGetValue(returnCode, out var task);
+        _pendingTasks.TryGetValue(requestCode, out var task);
         return task;
     }
 }
