@@ -18,7 +18,7 @@ public sealed class AsyncActivityResultAdapter
     {
         public IntermediateTask(Func<Intent?, Task> onResult)
         {
-            TaskCompletionSource = new TaskCompletionSource<global::Android.Content.Intent?>();
+            TaskCompletionSource = new TaskCompletionSource<Intent?>();
             OnResult = onResult;
             // Next excludes maxValue, so codes fall in 10..32766 and fit in 16 bits.
             RequestCode = new Random().Next(minValue: 10, maxValue: 32767);
