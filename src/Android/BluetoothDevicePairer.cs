@@ -58,8 +58,7 @@ namespace SELVEREN.Common.Android
                 // missed.
                 Application.Context.RegisterReceiver(receiver, intentFilter);
 
-                var bonded = await receiver.PairDevice(cancellationToken).ConfigureAwait(false);
-                return bonded;
+                return await receiver.PairDevice(cancellationToken).ConfigureAwait(false);
             }
             catch (OperationCanceledException)
             {
@@ -138,8 +137,7 @@ namespace SELVEREN.Common.Android
                     return true;
                 }
 
-                var createBond = _device.CreateBond();
-                if (!createBond)
+                if (!_device.CreateBond())
                 {
                     return false;
                 }
