@@ -18,7 +18,7 @@ public sealed class AsyncActivityResultAdapter
     {
         public IntermediateTask(Func<Intent?, Task> onResult)
         {
-            TaskCompletionSource = new TaskCompletionSource<global::Android.Content.Intent?>();
+            TaskCompletionSource = new TaskCompletionSource<Intent?>();
             OnResult = onResult;
             // Next excludes maxValue, so codes fall in 10..32766 and fit in 16 bits.
             RequestCode = new Random().Next(minValue: 10, maxValue: 32767);
@@ -74,15 +74,15 @@ public sealed class AsyncActivityResultAdapter
         return intermediateTask.TaskCompletionSource.Task;
     }
 
-    private IntermediateTask? GetIntermediateTask(int returnCode, bool remove = false)
+    private IntermediateTask? GetIntermediateTask(int requestCode, bool remove = false)
     {
         if (remove)
         {
-            _pendingTasks.TryRemove(returnCode, out var intermediateTask);
+            _pendingTasks.TryRemove(requestCode, out var intermediateTask);
             return intermediateTask;
         }
 
-        _pendingTasks.TryGetValue(returnCode, out var task);
+        _pendingTasks.TryGetValue(requestCode, out var task);
         return task;
     }
 }
