@@ -119,28 +119,28 @@ namespace SELVEREN.Common.Windows.IO
                     this._handle = this.GetHandle();
 
                     // setting DCB for data transferring
-                    CheckError((bool)PInvoke.GetCommState(this._handle, out var dcb));
+                    CheckError(PInvoke.GetCommState(this._handle, out var dcb));
                     dcb.BaudRate = (uint)this.BaudRate;
                     dcb._bitfield = 1;
 
-                    CheckError((bool)PInvoke.SetCommState(this._handle, dcb));
+                    CheckError(PInvoke.SetCommState(this._handle, dcb));
 
                     // we don't use internal timeout mechanics.
-                    CheckError((bool)PInvoke.GetCommTimeouts(this._handle, out var timeouts));
+                    CheckError(PInvoke.GetCommTimeouts(this._handle, out var timeouts));
                     // The values are passed as unsigned through unchecked casts. These settings
                     // govern how reads on the handle return.
                     timeouts.ReadIntervalTimeout = unchecked((uint)-1);
                     timeouts.ReadTotalTimeoutMultiplier = unchecked((uint)-1);
                     timeouts.ReadTotalTimeoutConstant = unchecked((uint)-2);
 
-                    CheckError((bool)PInvoke.SetCommTimeouts(this._handle, timeouts));
+                    CheckError(PInvoke.SetCommTimeouts(this._handle, timeouts));
 
                     // The stop event is manual-reset and stays signalled after a disable, so it
                     // must be cleared before the new worker starts. Otherwise the worker would see
                     // a stop at once.
-                    CheckError((bool)PInvoke.ResetEvent(this._disableEvent));
-                    CheckError((bool)PInvoke.EscapeCommFunction(this._handle, ESCAPE_COMM_FUNCTION.SETDTR));
-                    CheckError((bool)PInvoke.EscapeCommFunction(this._handle, ESCAPE_COMM_FUNCTION.SETRTS));
+                    CheckError(PInvoke.ResetEvent(this._disableEvent));
+                    CheckError(PInvoke.EscapeCommFunction(this._handle, ESCAPE_COMM_FUNCTION.SETDTR));
+                    CheckError(PInvoke.EscapeCommFunction(this._handle, ESCAPE_COMM_FUNCTION.SETRTS));
 
                     this._workerCompletion = new TaskCompletionSource<bool>();
                     this._ioCancellationTokenSource = new CancellationTokenSource();
