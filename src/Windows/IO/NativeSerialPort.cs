@@ -250,10 +250,10 @@ namespace SELVEREN.Common.Windows.IO
             {
                 // A pending overlapped operation is reported as a failed call with this error
                 // code. It is treated as success so the caller can wait on the operation's event.
-                const int ensureOverlappedIoOperation = 997;
+                const int errorIoPending = 997;
 
                 var lastError = Marshal.GetLastWin32Error();
-                if (lastError != ensureOverlappedIoOperation)
+                if (lastError != errorIoPending)
                 {
                     // The last error is read again, which works only because nothing between the
                     // two reads changes it.
@@ -468,9 +468,9 @@ namespace SELVEREN.Common.Windows.IO
             // Each overlapped structure must outlive the operation it starts, so both live on this
             // thread's stack for the whole loop. Comm-event waits and reads use separate
             // structures and events, so the two can be pending at the same time.
-            var o = default(OVERLAPPED);
+            var commEventOverlapped = default(OVERLAPPED);
 
-            var r = new OVERLAPPED
+            var readOverlapped = new OVERLAPPED
             {
                 hEvent = new HANDLE(readEvent.DangerousGetHandle())
             };
@@ -478,12 +478,12 @@ namespace SELVEREN.Common.Windows.IO
             HANDLE[] handles;
             if (mask)
             {
-                o.hEvent = new HANDLE(overlappedHandle.DangerousGetHandle());
-                handles = [o.hEvent, r.hEvent, disableEvent];
+                commEventOverlapped.hEvent = new HANDLE(overlappedHandle.DangerousGetHandle());
+                handles = [commEventOverlapped.hEvent, readOverlapped.hEvent, disableEvent];
             }
             else
             {
-                handles = [r.hEvent, disableEvent];
+                handles = [readOverlapped.hEvent, disableEvent];
             }
 
             // Each flag keeps a new operation from being started on a structure that is still
@@ -502,14 +502,14 @@ namespace SELVEREN.Common.Windows.IO
                             // A pending result is what a started overlapped call normally returns, and
                             // CheckError lets it through. Any other failure throws and ends the
                             // worker.
-                            CheckError(PInvoke.WaitCommEvent(this._handle, ref comEvents, &o));
+                            CheckError(PInvoke.WaitCommEvent(this._handle, ref comEvents, &commEventOverlapped));
                             waitCommEventInProgress = true;
                         }
 
                         if (!token.IsCancellationRequested && !readInProgress)
                         {
 
-                            CheckError(PInvoke.ReadFile(this._handle, pinnedMemory.Pointer, 4096, null, &r));
+                            CheckError(PInvoke.ReadFile(this._handle, pinnedMemory.Pointer, 4096, null, &readOverlapped));
                             readInProgress = true;
                         }
 
@@ -528,7 +528,7 @@ namespace SELVEREN.Common.Windows.IO
 
                         if (isOverlapEvent)
                         {
-                            CheckError(PInvoke.GetOverlappedResult(this._handle, in o, out var events, false));
+                            CheckError(PInvoke.GetOverlappedResult(this._handle, in commEventOverlapped, out var events, false));
                             var stat = default(COMSTAT);
                             var errors = default(CLEAR_COMM_ERROR_FLAGS);
                             CheckError(PInvoke.ClearCommError(this._handle, &errors, &stat));
@@ -550,7 +550,7 @@ namespace SELVEREN.Common.Windows.IO
                         {
                             // The call waits until the read completes, since the read event was
                             // already signalled.
-                            var getOverlappedResult = PInvoke.GetOverlappedResult(this._handle, in r, out var dataRead, true);
+                            var getOverlappedResult = PInvoke.GetOverlappedResult(this._handle, in readOverlapped, out var dataRead, true);
                             CheckError(getOverlappedResult);
                             readInProgress = false;
 
@@ -596,15 +596,15 @@ namespace SELVEREN.Common.Windows.IO
                     if (waitCommEventInProgress)
                     {
                         // cancel the wait comm event
-                        PInvoke.CancelIoEx(this._handle, o);
-                        PInvoke.GetOverlappedResult(this._handle, in o, out _, true);
+                        PInvoke.CancelIoEx(this._handle, commEventOverlapped);
+                        PInvoke.GetOverlappedResult(this._handle, in commEventOverlapped, out _, true);
                     }
 
                     if (readInProgress)
                     {
                         // cancel the read event
-                        PInvoke.CancelIoEx(this._handle, r);
-                        PInvoke.GetOverlappedResult(this._handle, in r, out _, true);
+                        PInvoke.CancelIoEx(this._handle, readOverlapped);
+                        PInvoke.GetOverlappedResult(this._handle, in readOverlapped, out _, true);
                     }
                 }
             }
