@@ -514,7 +514,7 @@ namespace SELVEREN.Common.Windows.IO
                         }
 
                         // wait for the event object to be set, or timeout.
-                        // WAIT_EVENT:258 = Timeout
+                        // WAIT_TIMEOUT:258
                         // WAIT_OBJECT_0:0
                         // WAIT_FAILED: FFFFFFFF
                         var wait = PInvoke.WaitForMultipleObjectsEx(handles.AsSpan(), false, ReadTimeoutMilliseconds, true);
