@@ -228,30 +228,30 @@ namespace Windows.Win32
             // Stays false unless DangerousAddRef succeeds, so the finally block releases only a
             // reference that was really taken. DangerousAddRef throws ObjectDisposedException on a
             // closed handle.
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                 // A null SafeHandle is passed through as a zero handle, so the native call fails
                 // instead of this wrapper throwing.
                 if (hFile is not null)
                 {
-                    hFile.DangerousAddRef(ref hFile_gen);
-                    hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                    hFile.DangerousAddRef(ref hFileAddRef);
+                    hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                 }
                 else
                 {
-                    hFile__gen = default;
+                    hFileLocal = default;
                 }
-                var __retVal = ReadFile(hFile__gen, lpBuffer, nNumberOfBytesToRead, lpNumberOfBytesRead, lpOverlapped);
+                var __retVal = ReadFile(hFileLocal, lpBuffer, nNumberOfBytesToRead, lpNumberOfBytesRead, lpOverlapped);
                 return __retVal;
             }
             finally
             {
                 // The release must match the add exactly once; an extra release could let the
                 // handle close while another user still holds it.
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -265,26 +265,26 @@ namespace Windows.Win32
             uint* lpNumberOfBytesWritten, 
             OVERLAPPED* lpOverlapped)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                 if (hFile is not null)
                 {
-                    hFile.DangerousAddRef(ref hFile_gen);
-                    hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                    hFile.DangerousAddRef(ref hFileAddRef);
+                    hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                 }
                 else
                 {
-                    hFile__gen = default;
+                    hFileLocal = default;
                 }
-                var __retVal = WriteFile(hFile__gen, lpBuffer, nNumberOfBytesToWrite, lpNumberOfBytesWritten, lpOverlapped);
+                var __retVal = WriteFile(hFileLocal, lpBuffer, nNumberOfBytesToWrite, lpNumberOfBytesWritten, lpOverlapped);
                 return __retVal;
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -302,32 +302,32 @@ namespace Windows.Win32
             out uint lpNumberOfBytesTransferred, 
             BOOL bWait)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
                 // fixed pins the caller's variables so the native side writes to stable addresses
                 // during the call.
-                fixed (uint* lpNumberOfBytesTransferred__gen = &lpNumberOfBytesTransferred)
-                fixed (OVERLAPPED* lpOverlapped__gen = &lpOverlapped)
+                fixed (uint* lpNumberOfBytesTransferredLocal = &lpNumberOfBytesTransferred)
+                fixed (OVERLAPPED* lpOverlappedLocal = &lpOverlapped)
                 {
-                    Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                    Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                     if (hFile is not null)
                     {
-                        hFile.DangerousAddRef(ref hFile_gen);
-                        hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                        hFile.DangerousAddRef(ref hFileAddRef);
+                        hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                     }
                     else
                     {
-                        hFile__gen = default;
+                        hFileLocal = default;
                     }
-                    var __retVal = GetOverlappedResult(hFile__gen, lpOverlapped__gen, lpNumberOfBytesTransferred__gen, bWait);
+                    var __retVal = GetOverlappedResult(hFileLocal, lpOverlappedLocal, lpNumberOfBytesTransferredLocal, bWait);
                     return __retVal;
                 }
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -336,26 +336,26 @@ namespace Windows.Win32
 
         internal static BOOL ResetEvent(global::System.Runtime.InteropServices.SafeHandle hEvent)
         {
-            var hEvent_gen = false;
+            var hEventAddRef = false;
             try
             {
-                Windows.Win32.Foundation.HANDLE hEvent__gen = default;
+                Windows.Win32.Foundation.HANDLE hEventLocal = default;
 
                 if (hEvent is not null)
                 {
-                    hEvent.DangerousAddRef(ref hEvent_gen);
-                    hEvent__gen = (Windows.Win32.Foundation.HANDLE)hEvent.DangerousGetHandle();
+                    hEvent.DangerousAddRef(ref hEventAddRef);
+                    hEventLocal = (Windows.Win32.Foundation.HANDLE)hEvent.DangerousGetHandle();
                 }
                 else
                 {
-                    hEvent__gen = default;
+                    hEventLocal = default;
                 }
-                var __retVal = ResetEvent(hEvent__gen);
+                var __retVal = ResetEvent(hEventLocal);
                 return __retVal;
             }
             finally
             {
-                if (hEvent_gen)
+                if (hEventAddRef)
                 {
                     hEvent.DangerousRelease();
                 }
@@ -364,26 +364,26 @@ namespace Windows.Win32
 
         internal static BOOL SetEvent(global::System.Runtime.InteropServices.SafeHandle hEvent)
         {
-            var hEvent_gen = false;
+            var hEventAddRef = false;
             try
             {
-                Windows.Win32.Foundation.HANDLE hEvent__gen = default;
+                Windows.Win32.Foundation.HANDLE hEventLocal = default;
 
                 if (hEvent is not null)
                 {
-                    hEvent.DangerousAddRef(ref hEvent_gen);
-                    hEvent__gen = (Windows.Win32.Foundation.HANDLE)hEvent.DangerousGetHandle();
+                    hEvent.DangerousAddRef(ref hEventAddRef);
+                    hEventLocal = (Windows.Win32.Foundation.HANDLE)hEvent.DangerousGetHandle();
                 }
                 else
                 {
-                    hEvent__gen = default;
+                    hEventLocal = default;
                 }
-                var __retVal = SetEvent(hEvent__gen);
+                var __retVal = SetEvent(hEventLocal);
                 return __retVal;
             }
             finally
             {
-                if (hEvent_gen)
+                if (hEventAddRef)
                 {
                     hEvent.DangerousRelease();
                 }
@@ -400,11 +400,11 @@ namespace Windows.Win32
             uint dwMilliseconds, 
             BOOL bAlertable)
         {
-            fixed (HANDLE* lpHandles__gen = &lpHandles.GetPinnableReference())
+            fixed (HANDLE* lpHandlesLocal = &lpHandles.GetPinnableReference())
             {
                 // The span length becomes the handle count, so a returned index refers to a
                 // position in lpHandles.
-                var __retVal = WaitForMultipleObjectsEx((uint)lpHandles.Length, lpHandles__gen, bWaitAll, dwMilliseconds, bAlertable);
+                var __retVal = WaitForMultipleObjectsEx((uint)lpHandles.Length, lpHandlesLocal, bWaitAll, dwMilliseconds, bAlertable);
                 return __retVal;
             }
         }
@@ -413,29 +413,29 @@ namespace Windows.Win32
             global::System.Runtime.InteropServices.SafeHandle hFile, 
             out DCB lpDCB)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                fixed (DCB* lpDCB__gen = &lpDCB)
+                fixed (DCB* lpDCBLocal = &lpDCB)
                 {
-                    Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                    Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                     if (hFile is not null)
                     {
-                        hFile.DangerousAddRef(ref hFile_gen);
-                        hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                        hFile.DangerousAddRef(ref hFileAddRef);
+                        hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                     }
                     else
                     {
-                        hFile__gen = default;
+                        hFileLocal = default;
                     }
-                    var __retVal = GetCommState(hFile__gen, lpDCB__gen);
+                    var __retVal = GetCommState(hFileLocal, lpDCBLocal);
                     return __retVal;
                 }
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -446,29 +446,29 @@ namespace Windows.Win32
             global::System.Runtime.InteropServices.SafeHandle hFile, 
             in DCB lpDCB)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                fixed (DCB* lpDCB__gen = &lpDCB)
+                fixed (DCB* lpDCBLocal = &lpDCB)
                 {
-                    Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                    Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                     if (hFile is not null)
                     {
-                        hFile.DangerousAddRef(ref hFile_gen);
-                        hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                        hFile.DangerousAddRef(ref hFileAddRef);
+                        hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                     }
                     else
                     {
-                        hFile__gen = default;
+                        hFileLocal = default;
                     }
-                    var __retVal = SetCommState(hFile__gen, lpDCB__gen);
+                    var __retVal = SetCommState(hFileLocal, lpDCBLocal);
                     return __retVal;
                 }
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -479,29 +479,29 @@ namespace Windows.Win32
             global::System.Runtime.InteropServices.SafeHandle hFile, 
             out COMMTIMEOUTS lpCommTimeouts)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                fixed (COMMTIMEOUTS* lpCommTimeouts__gen = &lpCommTimeouts)
+                fixed (COMMTIMEOUTS* lpCommTimeoutsLocal = &lpCommTimeouts)
                 {
-                    Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                    Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                     if (hFile is not null)
                     {
-                        hFile.DangerousAddRef(ref hFile_gen);
-                        hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                        hFile.DangerousAddRef(ref hFileAddRef);
+                        hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                     }
                     else
                     {
-                        hFile__gen = default;
+                        hFileLocal = default;
                     }
-                    var __retVal = GetCommTimeouts(hFile__gen, lpCommTimeouts__gen);
+                    var __retVal = GetCommTimeouts(hFileLocal, lpCommTimeoutsLocal);
                     return __retVal;
                 }
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -512,29 +512,29 @@ namespace Windows.Win32
             global::System.Runtime.InteropServices.SafeHandle hFile, 
             in COMMTIMEOUTS lpCommTimeouts)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                fixed (COMMTIMEOUTS* lpCommTimeouts__gen = &lpCommTimeouts)
+                fixed (COMMTIMEOUTS* lpCommTimeoutsLocal = &lpCommTimeouts)
                 {
-                    Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                    Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                     if (hFile is not null)
                     {
-                        hFile.DangerousAddRef(ref hFile_gen);
-                        hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                        hFile.DangerousAddRef(ref hFileAddRef);
+                        hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                     }
                     else
                     {
-                        hFile__gen = default;
+                        hFileLocal = default;
                     }
-                    var __retVal = SetCommTimeouts(hFile__gen, lpCommTimeouts__gen);
+                    var __retVal = SetCommTimeouts(hFileLocal, lpCommTimeoutsLocal);
                     return __retVal;
                 }
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -545,26 +545,26 @@ namespace Windows.Win32
             global::System.Runtime.InteropServices.SafeHandle hFile, 
             COMM_EVENT_MASK dwEvtMask)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                 if (hFile is not null)
                 {
-                    hFile.DangerousAddRef(ref hFile_gen);
-                    hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                    hFile.DangerousAddRef(ref hFileAddRef);
+                    hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                 }
                 else
                 {
-                    hFile__gen = default;
+                    hFileLocal = default;
                 }
-                var __retVal = SetCommMask(hFile__gen, dwEvtMask);
+                var __retVal = SetCommMask(hFileLocal, dwEvtMask);
                 return __retVal;
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -575,29 +575,29 @@ namespace Windows.Win32
             global::System.Runtime.InteropServices.SafeHandle hFile, 
             out COMM_EVENT_MASK lpEvtMask)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                fixed (COMM_EVENT_MASK* lpEvtMask__gen = &lpEvtMask)
+                fixed (COMM_EVENT_MASK* lpEvtMaskLocal = &lpEvtMask)
                 {
-                    Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                    Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                     if (hFile is not null)
                     {
-                        hFile.DangerousAddRef(ref hFile_gen);
-                        hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                        hFile.DangerousAddRef(ref hFileAddRef);
+                        hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                     }
                     else
                     {
-                        hFile__gen = default;
+                        hFileLocal = default;
                     }
-                    var __retVal = GetCommMask(hFile__gen, lpEvtMask__gen);
+                    var __retVal = GetCommMask(hFileLocal, lpEvtMaskLocal);
                     return __retVal;
                 }
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -608,26 +608,26 @@ namespace Windows.Win32
             global::System.Runtime.InteropServices.SafeHandle hFile, 
             ESCAPE_COMM_FUNCTION dwFunc)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                 if (hFile is not null)
                 {
-                    hFile.DangerousAddRef(ref hFile_gen);
-                    hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                    hFile.DangerousAddRef(ref hFileAddRef);
+                    hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                 }
                 else
                 {
-                    hFile__gen = default;
+                    hFileLocal = default;
                 }
-                var __retVal = EscapeCommFunction(hFile__gen, dwFunc);
+                var __retVal = EscapeCommFunction(hFileLocal, dwFunc);
                 return __retVal;
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -639,32 +639,32 @@ namespace Windows.Win32
             ref COMM_EVENT_MASK lpEvtMask, 
             OVERLAPPED* lpOverlapped)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
                 // This pin ends when the method returns. With a non-null lpOverlapped the caller's
                 // mask variable must already sit in memory that will not move until the wait
                 // completes.
-                fixed (COMM_EVENT_MASK* lpEvtMask__gen = &lpEvtMask)
+                fixed (COMM_EVENT_MASK* lpEvtMaskLocal = &lpEvtMask)
                 {
-                    Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                    Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                     if (hFile is not null)
                     {
-                        hFile.DangerousAddRef(ref hFile_gen);
-                        hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                        hFile.DangerousAddRef(ref hFileAddRef);
+                        hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                     }
                     else
                     {
-                        hFile__gen = default;
+                        hFileLocal = default;
                     }
-                    var __retVal = WaitCommEvent(hFile__gen, lpEvtMask__gen, lpOverlapped);
+                    var __retVal = WaitCommEvent(hFileLocal, lpEvtMaskLocal, lpOverlapped);
                     return __retVal;
                 }
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -679,26 +679,26 @@ namespace Windows.Win32
             CLEAR_COMM_ERROR_FLAGS* lpErrors, 
             COMSTAT* lpStat)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                 if (hFile is not null)
                 {
-                    hFile.DangerousAddRef(ref hFile_gen);
-                    hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                    hFile.DangerousAddRef(ref hFileAddRef);
+                    hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                 }
                 else
                 {
-                    hFile__gen = default;
+                    hFileLocal = default;
                 }
-                var __retVal = ClearCommError(hFile__gen, lpErrors, lpStat);
+                var __retVal = ClearCommError(hFileLocal, lpErrors, lpStat);
                 return __retVal;
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
@@ -716,10 +716,10 @@ namespace Windows.Win32
             bool bInitialState, 
             string lpName)
         {
-            fixed (char* lpName__gen = lpName)
+            fixed (char* lpNameLocal = lpName)
             {
-                var lpEventAttributes__gen = lpEventAttributes.GetValueOrDefault();
-                var __retVal = CreateEvent(lpEventAttributes.HasValue ? &lpEventAttributes__gen : null, bManualReset, bInitialState, lpName__gen);
+                var lpEventAttributesLocal = lpEventAttributes.GetValueOrDefault();
+                var __retVal = CreateEvent(lpEventAttributes.HasValue ? &lpEventAttributesLocal : null, bManualReset, bInitialState, lpNameLocal);
                 return new global::Microsoft.Win32.SafeHandles.SafeFileHandle(__retVal, ownsHandle: true);
             }
         }
@@ -737,30 +737,30 @@ namespace Windows.Win32
             FILE_FLAGS_AND_ATTRIBUTES dwFlagsAndAttributes, 
             global::System.Runtime.InteropServices.SafeHandle hTemplateFile)
         {
-            var hTemplateFile_gen = false;
+            var hTemplateFileAddRef = false;
             try
             {
-                fixed (char* lpFileName__gen = lpFileName)
+                fixed (char* lpFileNameLocal = lpFileName)
                 {
-                    var lpSecurityAttributes__gen = lpSecurityAttributes.GetValueOrDefault();
-                    Windows.Win32.Foundation.HANDLE hTemplateFile__gen = default;
+                    var lpSecurityAttributesLocal = lpSecurityAttributes.GetValueOrDefault();
+                    Windows.Win32.Foundation.HANDLE hTemplateFileLocal = default;
 
                     if (hTemplateFile is not null)
                     {
-                        hTemplateFile.DangerousAddRef(ref hTemplateFile_gen);
-                        hTemplateFile__gen = (Windows.Win32.Foundation.HANDLE)hTemplateFile.DangerousGetHandle();
+                        hTemplateFile.DangerousAddRef(ref hTemplateFileAddRef);
+                        hTemplateFileLocal = (Windows.Win32.Foundation.HANDLE)hTemplateFile.DangerousGetHandle();
                     }
                     else
                     {
-                        hTemplateFile__gen = default;
+                        hTemplateFileLocal = default;
                     }
-                    var __retVal = CreateFile(lpFileName__gen, dwDesiredAccess, dwShareMode, lpSecurityAttributes.HasValue ? &lpSecurityAttributes__gen : null, dwCreationDisposition, dwFlagsAndAttributes, hTemplateFile__gen);
+                    var __retVal = CreateFile(lpFileNameLocal, dwDesiredAccess, dwShareMode, lpSecurityAttributes.HasValue ? &lpSecurityAttributesLocal : null, dwCreationDisposition, dwFlagsAndAttributes, hTemplateFileLocal);
                     return new global::Microsoft.Win32.SafeHandles.SafeFileHandle(__retVal, ownsHandle: true);
                 }
             }
             finally
             {
-                if (hTemplateFile_gen)
+                if (hTemplateFileAddRef)
                 {
                     hTemplateFile.DangerousRelease();
                 }
@@ -775,29 +775,29 @@ namespace Windows.Win32
             global::System.Runtime.InteropServices.SafeHandle hFile, 
             in OVERLAPPED lpOverlapped)
         {
-            var hFile_gen = false;
+            var hFileAddRef = false;
             try
             {
-                fixed (OVERLAPPED* lpOverlapped__gen = &lpOverlapped)
+                fixed (OVERLAPPED* lpOverlappedLocal = &lpOverlapped)
                 {
-                    Windows.Win32.Foundation.HANDLE hFile__gen = default;
+                    Windows.Win32.Foundation.HANDLE hFileLocal = default;
 
                     if (hFile is not null)
                     {
-                        hFile.DangerousAddRef(ref hFile_gen);
-                        hFile__gen = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
+                        hFile.DangerousAddRef(ref hFileAddRef);
+                        hFileLocal = (Windows.Win32.Foundation.HANDLE)hFile.DangerousGetHandle();
                     }
                     else
                     {
-                        hFile__gen = default;
+                        hFileLocal = default;
                     }
-                    var __retVal = CancelIoEx(hFile__gen, lpOverlapped__gen);
+                    var __retVal = CancelIoEx(hFileLocal, lpOverlappedLocal);
                     return __retVal;
                 }
             }
             finally
             {
-                if (hFile_gen)
+                if (hFileAddRef)
                 {
                     hFile.DangerousRelease();
                 }
