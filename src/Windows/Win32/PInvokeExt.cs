@@ -244,8 +244,7 @@ namespace Windows.Win32
                 {
                     hFileLocal = default;
                 }
-                var __retVal = ReadFile(hFileLocal, lpBuffer, nNumberOfBytesToRead, lpNumberOfBytesRead, lpOverlapped);
-                return __retVal;
+                return ReadFile(hFileLocal, lpBuffer, nNumberOfBytesToRead, lpNumberOfBytesRead, lpOverlapped);
             }
             finally
             {
@@ -279,8 +278,7 @@ namespace Windows.Win32
                 {
                     hFileLocal = default;
                 }
-                var __retVal = WriteFile(hFileLocal, lpBuffer, nNumberOfBytesToWrite, lpNumberOfBytesWritten, lpOverlapped);
-                return __retVal;
+                return WriteFile(hFileLocal, lpBuffer, nNumberOfBytesToWrite, lpNumberOfBytesWritten, lpOverlapped);
             }
             finally
             {
@@ -321,8 +319,7 @@ namespace Windows.Win32
                     {
                         hFileLocal = default;
                     }
-                    var __retVal = GetOverlappedResult(hFileLocal, lpOverlappedLocal, lpNumberOfBytesTransferredLocal, bWait);
-                    return __retVal;
+                    return GetOverlappedResult(hFileLocal, lpOverlappedLocal, lpNumberOfBytesTransferredLocal, bWait);
                 }
             }
             finally
@@ -350,8 +347,7 @@ namespace Windows.Win32
                 {
                     hEventLocal = default;
                 }
-                var __retVal = ResetEvent(hEventLocal);
-                return __retVal;
+                return ResetEvent(hEventLocal);
             }
             finally
             {
@@ -378,8 +374,7 @@ namespace Windows.Win32
                 {
                     hEventLocal = default;
                 }
-                var __retVal = SetEvent(hEventLocal);
-                return __retVal;
+                return SetEvent(hEventLocal);
             }
             finally
             {
@@ -404,8 +399,7 @@ namespace Windows.Win32
             {
                 // The span length becomes the handle count, so a returned index refers to a
                 // position in lpHandles.
-                var __retVal = WaitForMultipleObjectsEx((uint)lpHandles.Length, lpHandlesLocal, bWaitAll, dwMilliseconds, bAlertable);
-                return __retVal;
+                return WaitForMultipleObjectsEx((uint)lpHandles.Length, lpHandlesLocal, bWaitAll, dwMilliseconds, bAlertable);
             }
         }
 
@@ -429,8 +423,7 @@ namespace Windows.Win32
                     {
                         hFileLocal = default;
                     }
-                    var __retVal = GetCommState(hFileLocal, lpDCBLocal);
-                    return __retVal;
+                    return GetCommState(hFileLocal, lpDCBLocal);
                 }
             }
             finally
@@ -462,8 +455,7 @@ namespace Windows.Win32
                     {
                         hFileLocal = default;
                     }
-                    var __retVal = SetCommState(hFileLocal, lpDCBLocal);
-                    return __retVal;
+                    return SetCommState(hFileLocal, lpDCBLocal);
                 }
             }
             finally
@@ -495,8 +487,7 @@ namespace Windows.Win32
                     {
                         hFileLocal = default;
                     }
-                    var __retVal = GetCommTimeouts(hFileLocal, lpCommTimeoutsLocal);
-                    return __retVal;
+                    return GetCommTimeouts(hFileLocal, lpCommTimeoutsLocal);
                 }
             }
             finally
@@ -528,8 +519,7 @@ namespace Windows.Win32
                     {
                         hFileLocal = default;
                     }
-                    var __retVal = SetCommTimeouts(hFileLocal, lpCommTimeoutsLocal);
-                    return __retVal;
+                    return SetCommTimeouts(hFileLocal, lpCommTimeoutsLocal);
                 }
             }
             finally
@@ -559,8 +549,7 @@ namespace Windows.Win32
                 {
                     hFileLocal = default;
                 }
-                var __retVal = SetCommMask(hFileLocal, dwEvtMask);
-                return __retVal;
+                return SetCommMask(hFileLocal, dwEvtMask);
             }
             finally
             {
@@ -591,8 +580,7 @@ namespace Windows.Win32
                     {
                         hFileLocal = default;
                     }
-                    var __retVal = GetCommMask(hFileLocal, lpEvtMaskLocal);
-                    return __retVal;
+                    return GetCommMask(hFileLocal, lpEvtMaskLocal);
                 }
             }
             finally
@@ -622,8 +610,7 @@ namespace Windows.Win32
                 {
                     hFileLocal = default;
                 }
-                var __retVal = EscapeCommFunction(hFileLocal, dwFunc);
-                return __retVal;
+                return EscapeCommFunction(hFileLocal, dwFunc);
             }
             finally
             {
@@ -658,8 +645,7 @@ namespace Windows.Win32
                     {
                         hFileLocal = default;
                     }
-                    var __retVal = WaitCommEvent(hFileLocal, lpEvtMaskLocal, lpOverlapped);
-                    return __retVal;
+                    return WaitCommEvent(hFileLocal, lpEvtMaskLocal, lpOverlapped);
                 }
             }
             finally
@@ -693,8 +679,7 @@ namespace Windows.Win32
                 {
                     hFileLocal = default;
                 }
-                var __retVal = ClearCommError(hFileLocal, lpErrors, lpStat);
-                return __retVal;
+                return ClearCommError(hFileLocal, lpErrors, lpStat);
             }
             finally
             {
@@ -719,8 +704,8 @@ namespace Windows.Win32
             fixed (char* lpNameLocal = lpName)
             {
                 var lpEventAttributesLocal = lpEventAttributes.GetValueOrDefault();
-                var __retVal = CreateEvent(lpEventAttributes.HasValue ? &lpEventAttributesLocal : null, bManualReset, bInitialState, lpNameLocal);
-                return new global::Microsoft.Win32.SafeHandles.SafeFileHandle(__retVal, ownsHandle: true);
+                var handle = CreateEvent(lpEventAttributes.HasValue ? &lpEventAttributesLocal : null, bManualReset, bInitialState, lpNameLocal);
+                return new global::Microsoft.Win32.SafeHandles.SafeFileHandle(handle, ownsHandle: true);
             }
         }
 
@@ -754,8 +739,8 @@ namespace Windows.Win32
                     {
                         hTemplateFileLocal = default;
                     }
-                    var __retVal = CreateFile(lpFileNameLocal, dwDesiredAccess, dwShareMode, lpSecurityAttributes.HasValue ? &lpSecurityAttributesLocal : null, dwCreationDisposition, dwFlagsAndAttributes, hTemplateFileLocal);
-                    return new global::Microsoft.Win32.SafeHandles.SafeFileHandle(__retVal, ownsHandle: true);
+                    var handle = CreateFile(lpFileNameLocal, dwDesiredAccess, dwShareMode, lpSecurityAttributes.HasValue ? &lpSecurityAttributesLocal : null, dwCreationDisposition, dwFlagsAndAttributes, hTemplateFileLocal);
+                    return new global::Microsoft.Win32.SafeHandles.SafeFileHandle(handle, ownsHandle: true);
                 }
             }
             finally
@@ -791,8 +776,7 @@ namespace Windows.Win32
                     {
                         hFileLocal = default;
                     }
-                    var __retVal = CancelIoEx(hFileLocal, lpOverlappedLocal);
-                    return __retVal;
+                    return CancelIoEx(hFileLocal, lpOverlappedLocal);
                 }
             }
             finally
