@@ -8,7 +8,7 @@ namespace SELVEREN.Common.Win;
 /// Constant alpha applied to the whole source bitmap in a blend; 0 leaves the destination unchanged
 /// and 255 uses source pixels at their own alpha only.
 /// </summary>
-internal enum SourceConstancAlpha : byte
+internal enum SourceConstantAlpha : byte
 {
     Transparent = 0,
     Opaque = 255,
@@ -50,7 +50,7 @@ internal struct BlendFunction
 {
     public byte BlendOp;
     public byte BlendFlags;
-    public SourceConstancAlpha SourceConstantAlpha;
+    public SourceConstantAlpha SourceConstantAlpha;
     public byte AlphaFormat;
 }
 #endregion
