@@ -44,7 +44,7 @@ namespace SELVEREN.Common.Windows.Bluetooth
             _logger = logger;
 
             _watcher = DeviceInformation.CreateWatcher(GetBluetoothDevicesFilter(), null, DeviceInformationKind.AssociationEndpoint);
-            _watcher.Added += async (a, addedDevice) =>
+            _watcher.Added += async (sender, addedDevice) =>
             {
                 var add = await deviceFilter(addedDevice);
                 if (add)
@@ -65,7 +65,7 @@ namespace SELVEREN.Common.Windows.Bluetooth
                     }
                 }
             };
-            _watcher.Removed += (a, removedDevice) =>
+            _watcher.Removed += (sender, removedDevice) =>
             {
                 // Removal is reported only for devices that passed the filter and are still held.
                 if (_devices.TryRemove(removedDevice.Id, out var removedDeviceInfo))
@@ -75,7 +75,7 @@ namespace SELVEREN.Common.Windows.Bluetooth
                 }
             };
 
-            _watcher.Updated += async (a, updatedDevice) =>
+            _watcher.Updated += async (sender, updatedDevice) =>
             {
                 if (_devices.TryGetValue(updatedDevice.Id, out var existingDevice))
                 {
@@ -101,14 +101,14 @@ namespace SELVEREN.Common.Windows.Bluetooth
                     }
                 }
             };
-            _watcher.EnumerationCompleted += (a, b) =>
+            _watcher.EnumerationCompleted += (sender, args) =>
             {
                 _logger.Debug("Bluetooth enumeration completed.");
                 // This is null when no discovery call is waiting. TrySetResult keeps a completion
                 // that races with cancellation from throwing.
                 _watchCompletion?.TrySetResult(true);
             };
-            _watcher.Stopped += (a, b) =>
+            _watcher.Stopped += (sender, args) =>
             {
                 _logger.Debug("Bluetooth watcher stopped.");
             };
